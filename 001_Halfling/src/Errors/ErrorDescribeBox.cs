@@ -1,0 +1,8 @@
+using System.Windows.Forms;
+
+namespace Halfling.Errors
+{
+    public partial class ErrorDescribeBox : Form
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Halfling.Graphics
+{
+	/// <summary>
+	/// A delegate for OpenGl display lists.
+	/// </summary>
+	internal delegate void GLDisplayListDelegate();
+}

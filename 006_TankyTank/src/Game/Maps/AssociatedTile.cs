@@ -1,0 +1,22 @@
+using Halfling.Game.Maps;
+using Halfling.Game.Maps.Terrain;
+using Halfling.Geometry.Dim2;
+using Halfling.Graphics;
+using Frame = Halfling.Graphics.Frame;
+using Halfling.Serialization;
+
+namespace TankyTank.Game.Maps
+{
+    /// <summary>
+    /// Field order sets the serialized layout; reordering breaks saved data.
+    /// </summary>
+    [AutoSerializable]
+    internal struct AssociatedTile
+    {
+        [Serial]
+        public readonly int Layer;
+
+        [Serial]
+        public readonly string Name;
+    }
+}
