@@ -85,15 +85,15 @@ namespace TankyTank.LobbyServer {
 
                 // Channel numbers 0 to 8 are the wire identity of each message kind. Connected
                 // clients must use the same number for the same kind.
-                chat = messenger.Multicaster.OpenChannel(0, TransmitMode.Reliable);
-                playerJoin = messenger.Multicaster.OpenChannel(1, TransmitMode.Reliable);
-                playerLeave = messenger.Multicaster.OpenChannel(2, TransmitMode.Reliable);
-                playerRename = messenger.Multicaster.OpenChannel(3, TransmitMode.Reliable);
-                refresh = messenger.Multicaster.OpenChannel(4, TransmitMode.Reliable);
-                gameStart = messenger.Multicaster.OpenChannel(5, TransmitMode.Reliable);
-                gameEnd = messenger.Multicaster.OpenChannel(6, TransmitMode.Reliable);
-                openPort = messenger.Multicaster.OpenChannel(7, TransmitMode.Reliable);
-                hostingStarted = messenger.Multicaster.OpenChannel(8, TransmitMode.Reliable);
+                chat = messenger.Multicaster.OpenChannel(0, TransmitMode.Garaunteed);
+                playerJoin = messenger.Multicaster.OpenChannel(1, TransmitMode.Garaunteed);
+                playerLeave = messenger.Multicaster.OpenChannel(2, TransmitMode.Garaunteed);
+                playerRename = messenger.Multicaster.OpenChannel(3, TransmitMode.Garaunteed);
+                refresh = messenger.Multicaster.OpenChannel(4, TransmitMode.Garaunteed);
+                gameStart = messenger.Multicaster.OpenChannel(5, TransmitMode.Garaunteed);
+                gameEnd = messenger.Multicaster.OpenChannel(6, TransmitMode.Garaunteed);
+                openPort = messenger.Multicaster.OpenChannel(7, TransmitMode.Garaunteed);
+                hostingStarted = messenger.Multicaster.OpenChannel(8, TransmitMode.Garaunteed);
 
                 // gameStart, gameEnd and openPort are deliberately left unforwarded. The server
                 // re-sends those itself with the sender's endpoint added, so peers never see the

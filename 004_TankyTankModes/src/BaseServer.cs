@@ -3,10 +3,8 @@ using Halfling;
 using Halfling.Collections;
 using Halfling.Geometry;
 using Halfling.Geometry.Dim2;
-using Halfling.Network.Socket;
 using TankyTank.Game.Doodads;
 using TankyTank.Game.Tanks;
-using TankyTank.Game.Cores;
 using Halfling.TreeData;
 using Halfling.Serialization;
 using Halfling.Timing;
@@ -14,7 +12,6 @@ using System.Linq;
 using TankyTank.Game;
 using TankyTank.Game.Players;
 using System.Collections.Generic;
-using Halfling.Bind;
 using TankyTank.AI;
 using System.Drawing;
 
@@ -299,8 +296,8 @@ namespace TankyTank.Modes
                     livesLimitReachedTime = game.ClockTime;
 
                 //This is delayed by 0.5s to give tanks killed at the same time a chance to receive respawn requests.
-                if (this.livesLimitReachedTime < game.ClockTime - 0.5)
-                    game.EndGame(wasScenarioCompleted() ? GameEndCause.ScenarioCompleted : GameEndCause.LimitReached, (int)GameEndReason.OutOfLives);
+                if (this.livesLimitReachedTime < game.ClockTime - new Time(0.5))
+                    game.EndGame(wasScenarioCompleted() ? GameEndCause.ScenarioCompleted : GameEndCause.Mode, (int)EndID.LivesLimit);
             }
             else
                 livesLimitReachedTime = Time.MaxValue;
@@ -335,8 +332,8 @@ namespace TankyTank.Modes
                         scoreLimitReachedTime = game.ClockTime;
 
                     //This is delayed by 0.5s to ally with limit lives end, purely cosmetic.
-                    if (this.scoreLimitReachedTime < game.ClockTime - 0.5)
-                        game.EndGame(wasScenarioCompleted() ? GameEndCause.ScenarioCompleted : GameEndCause.LimitReached, (int)GameEndReason.ReachedScoreLimit);
+                    if (this.scoreLimitReachedTime < game.ClockTime - new Time(0.5))
+                        game.EndGame(wasScenarioCompleted() ? GameEndCause.ScenarioCompleted : GameEndCause.Mode, (int)EndID.ScoreLimit);
                 }
                 else
                     scoreLimitReachedTime = Time.MaxValue;
@@ -353,7 +350,7 @@ namespace TankyTank.Modes
             // TimeLimit is in minutes; with TimeLimit = 5 the match ends once ElapsedTime reaches
             // 5 minutes, with no grace delay.
             if (modeSettings.TimeLimitEnable && game.ElapsedTime >= (modeSettings.TimeLimit * Time.FromMinutes(1.0)))
-                game.EndGame(wasScenarioCompleted() ? GameEndCause.ScenarioCompleted : GameEndCause.LimitReached, (int)GameEndReason.ReachedTimeLimit);
+                game.EndGame(wasScenarioCompleted() ? GameEndCause.ScenarioCompleted : GameEndCause.Mode, (int)EndID.TimeLimit);
         }
 
         protected virtual int getNewTankType(int player, int team, bool forceRandom)

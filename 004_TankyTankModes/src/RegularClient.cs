@@ -1,5 +1,4 @@
 using Halfling;
-using Halfling.Display;
 using Halfling.Input;
 using Halfling.Serialization;
 using Halfling.Audio;
@@ -13,13 +12,9 @@ using TankyTank.Game.Doodads;
 using TankyTank.AI;
 using Halfling.Network;
 using Halfling.Geometry.Dim2;
-using Halfling.Rendering;
 using Halfling.Cursors;
 using Halfling.Timing;
-using Halfling.Geometry.Dim3;
 using Halfling.Graphics;
-using Halfling.Serialization.Formats;
-using Halfling.Undo;
 
 namespace TankyTank.Modes
 {

@@ -180,7 +180,7 @@ namespace TankyTank.Modes
         {
             // A tank that is not fully visible is shown only to its own team. Team 0 never counts
             // as a shared team, so invisible team-0 tanks are always hidden.
-            if (tank.Invisibility != TankInvisibility.Visible)
+            if (tank.Invisibility != TankInvisibility.None)
             {
                 if (tank.Team == 0 || tank.Team != game.UserPlayer.Team)
                     return false;

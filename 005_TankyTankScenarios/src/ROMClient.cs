@@ -4,7 +4,6 @@ using Halfling.TreeData;
 using TankyTank.Game;
 using TankyTank.Game.Doodads;
 using TankyTank.Game.Tanks;
-using TankyTank.IO;
 using TankyTank.Modes;
 
 namespace TankyTank.Scenarios
@@ -64,16 +63,17 @@ namespace TankyTank.Scenarios
 			string result;
 			switch(cause)
 			{
-			case GameEndCause.TimeOut:
+			case GameEndCause.Mode:
 				result = strings.Defeat;
 				sound = sounds.MissionFailed;
 				break;
-			case GameEndCause.Log:
+			case GameEndCause.ScenarioCompleted:
 				result = strings.Victory;
 				sound = sounds.MissionAccomplished;
 				break;
 			default:
-				// Only TimeOut and Log are handled; any other end cause throws.
+				// Only a mode end (a limit ran out: the mission failed) and a completed scenario are
+				// handled; any other end cause throws.
 				throw new System.ApplicationException("Unknown _game end cause '" + cause + "'.");
 			}
 			

@@ -10,7 +10,6 @@ using TankyTank.AI;
 using TankyTank.Game;
 using TankyTank.Game.Doodads;
 using TankyTank.Game.Tanks;
-using TankyTank.IO;
 using TankyTank.Modes;
 
 namespace TankyTank.Scenarios
@@ -77,7 +76,7 @@ namespace TankyTank.Scenarios
 			
 			// At 60 frames a second this waits one second; victoryAt of 100 ends on frame 161.
 			if(game.Frame - 60 > victoryAt) // a second after the last flag was delivered
-				game.EndGame(GameEndCause.Log, 0);
+				game.EndGame(GameEndCause.ScenarioCompleted, 0);
 		}
 		
 		/// <summary>

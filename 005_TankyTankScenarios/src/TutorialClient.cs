@@ -5,7 +5,6 @@ using Halfling.Audio;
 using Halfling.Geometry;
 using Halfling.Geometry.Dim2;
 using Halfling.Graphics;
-using Halfling.Messages;
 using Halfling.Serialization;
 using Halfling.TreeData;
 
@@ -13,7 +12,6 @@ using TankyTank.Game;
 using TankyTank.Game.Bullets;
 using TankyTank.Game.Doodads;
 using TankyTank.Game.Tanks;
-using TankyTank.IO;
 using TankyTank.Modes;
 
 namespace TankyTank.Scenarios
@@ -399,7 +397,7 @@ namespace TankyTank.Scenarios
 			foreach(IBullet bullet in game.Bullets)
 				if(bullet.UniqueID.Tank == game.UserTank.UniqueID)
 					foreach(TurretRules turret in game.UserTank.Rules.Turrets)
-						if(turret.Bullet == bullet.Rules && turret.FireButton == FireButton.Primary)
+						if(turret.Bullet == bullet.Rules && turret.FireButton == FireButton.MouseLeft)
 						{
 							showNextMessage();
 							return;
@@ -411,7 +409,7 @@ namespace TankyTank.Scenarios
 			foreach(IBullet bullet in game.Bullets)
 				if(bullet.UniqueID.Tank == game.UserTank.UniqueID)
 					foreach(TurretRules turret in game.UserTank.Rules.Turrets)
-						if(turret.Bullet == bullet.Rules && turret.FireButton == FireButton.Secondary)
+						if(turret.Bullet == bullet.Rules && turret.FireButton == FireButton.MouseRight)
 						{
 							showNextMessage();
 							return;

@@ -4,10 +4,8 @@ using Halfling.TreeData;
 using Halfling.Serialization;
 using Halfling.Geometry.Dim2;
 using TankyTank.Modes;
-using TankyTank.ID;
 using TankyTank.AI;
 using TankyTank.AIBots;
-using TankyTank.Messages;
 using TankyTank.Game.Doodads;
 using TankyTank.Game.Tanks;
 
@@ -160,7 +158,7 @@ namespace TankyTank.Scenarios
 
         private void specialMakePowerup()
         {
-            uint dis = StringHasher.Instance.GetPortableHash("Firepower");
+            int dis = StringHasher.Instance.GetPortableHash("Firepower");
             Vector loc = findPowerupSpawnLoc();
             game.SpawnNewDoodad(dis, loc, false, 0, 1.0, 0);
         }

@@ -267,7 +267,7 @@ namespace TankyTank
 										string[] lineSplit = line.Split(':');
 										string os = lineSplit[0].Trim();
 
-										if(os == "0.10.7")
+										if(string.Equals(os, OSDetector.CurrentOS.ToString(), StringComparison.OrdinalIgnoreCase))
 										{
 											installer = lineSplit[1].Trim();
 											break;
@@ -294,11 +294,11 @@ namespace TankyTank
 												}
 											};
 
-										Controller.PushState(Assets.NewVersionDialog);
+										PushStateOnMainThread(Assets.NewVersionDialog);
 									}
 									else
 									{
-										Controller.PushState(Assets.NewVersionMessage);
+										PushStateOnMainThread(Assets.NewVersionMessage);
 									}
 								}
 							}
@@ -309,6 +309,21 @@ namespace TankyTank
 					}
 				}
 			) { IsBackground = true }.Start();
+		}
+
+		/// <summary>
+		/// Pushes the state at the start of the next frame's input, on the thread that runs the
+		/// states; the update check runs on a thread of its own.
+		/// </summary>
+		private void PushStateOnMainThread(IState state)
+		{
+			EventHandler<EventArgs> push = null;
+			push = (sender, e) =>
+			{
+				Controller.InputStarting -= push;
+				Controller.PushState(state);
+			};
+			Controller.InputStarting += push;
 		}
 
 		public NetworkMessenger GetNetworkMessenger()

@@ -7,9 +7,7 @@ using Halfling.Gui;
 using Halfling.TreeData;
 using Halfling.Serialization;
 using Halfling.Input;
-using Halfling.Utility.Searching;
 using TankyTank.Gui;
-using Halfling.Utility;
 using TankyTank.AI;
 using TankyTank.Modes;
 using TankyTank.Game;
@@ -20,11 +18,9 @@ using Halfling.Geometry.Dim2;
 using Halfling.Application;
 using Halfling.Timing;
 using Halfling.Interpolation;
-using Halfling.MixedReality;
 using TankyTank.Lobby;
 using Halfling.PortableHashing;
 using TankyTank.Game.Maps;
-using Halfling.Bases;
 using TankyTank.MapEdit;
 
 namespace TankyTank
@@ -375,12 +371,12 @@ namespace TankyTank
             {
                 app.Display.State.Texture = backgrounds[i];
                 app.Display.State.Texture2 = backgrounds[i + 1];
-                app.Display.State.TextureFunction = TextureFunction.Blend;
-                app.Display.State.TextureAlphaFunction = TextureFunction.Blend;
-                app.Display.State.ColorFunction = ColorFunction.Modulate;
-                app.Display.State.ColorAlphaFunction = ColorFunction.Modulate;
+                app.Display.State.TextureFunction = TextureFunction.BlendByFactor;
+                app.Display.State.TextureAlphaFunction = TextureFunction.BlendByFactor;
+                app.Display.State.ColorFunction = ColorFunction.Multiply;
+                app.Display.State.ColorAlphaFunction = ColorFunction.Multiply;
                 app.Display.State.BlendFactor = new IntColor((float)low);
-                app.Display.State.TextureMode = TextureMode.Replace;
+                app.Display.State.TextureMode = TextureMode.Point;
                 
                 Quad q = new Quad(r, Color.White, backgrounds[i].SourceRect, backgrounds[i + 1].SourceRect);
 

@@ -4,6 +4,9 @@ using Halfling.Input;
 using Halfling.Serialization;
 using Halfling.TreeData;
 
+// The game tests reach the game's internal classes.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]
+
 namespace TankyTank
 {
     /// <summary>

@@ -4,6 +4,7 @@ using System.Drawing;
 using Halfling;
 using Halfling.Serialization;
 using Halfling.TreeData;
+using TankyTank.Gui;
 
 namespace TankyTank
 {

@@ -42,9 +42,9 @@ namespace Halfling.Audio
         internal DummySound(SoundStream stream, AbsolutePath filepath, bool ownsStream)
             : base(filepath)
         {
-            // The file must exist even though only the stream's duration is read; a missing file
-            // throws before the stream is touched.
-            if (!File.Exists(filepath))
+            // A sound from a file needs the file to exist even though only the stream's duration
+            // is read; a missing file throws before the stream is touched.
+            if (filepath != null && !File.Exists(filepath))
                 throw new FileNotFoundException("Sound file '" + filepath + "' not found.");
 
             _duration = stream.Duration;

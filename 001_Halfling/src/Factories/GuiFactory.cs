@@ -1,5 +1,4 @@
 using System;
-using Halfling.Geometry.Dim2;
 using Halfling.Graphics;
 using Halfling.Gui;
 using Halfling.Serialization;

@@ -138,12 +138,11 @@ namespace Halfling.Factories
             if (s == null) throw new ArgumentNullException("s");
             if (stream == null) throw new ArgumentNullException("stream");
 
-            // The path is read once as a string and then read again as an AbsolutePath when it is
-            // not empty.
+            // The path is the one string Serialize writes; an empty one stands for no sound.
             string soundString = (string)s.GenericDeserialize(stream, typeof(string));
             if (soundString != "")
             {
-                AbsolutePath soundPath = (AbsolutePath)s.GenericDeserialize(stream, typeof(AbsolutePath));
+                AbsolutePath soundPath = new AbsolutePath(soundString);
                 return Create(soundPath);
             }
             else

@@ -19,6 +19,11 @@ namespace Halfling.Geometry
         /// </summary>
         public static readonly Angle Zero;
 
+        /// <summary>
+        /// A quarter turn in radians.
+        /// </summary>
+        public static readonly double RightAngleRadians = System.Math.PI / 2;
+
         [PortableHash]
         private readonly double _radians;
 
@@ -161,6 +166,17 @@ namespace Halfling.Geometry
         }
 
         /// <summary>
+        /// Gets the smaller angle between the two, in radians within [0, π], whole turns ignored.
+        /// </summary>
+        /// <param name="a">The other angle.</param>
+        /// <returns>The angular distance.</returns>
+        public double AngularDistanceTo(Angle a)
+        {
+            double d = System.Math.Abs(a._radians - _radians) % (2 * System.Math.PI);
+            return d > System.Math.PI ? 2 * System.Math.PI - d : d;
+        }
+
+        /// <summary>
         /// Converts the angle to a string.
         /// </summary>
         /// <returns>The string.</returns>
@@ -210,6 +226,14 @@ namespace Halfling.Geometry
         public static implicit operator Angle(double radians)
         {
             return new Angle(radians);
+        }
+        /// <summary>
+        /// Conversion from a <see cref="Dim2.Direction"/>, keeping its radians.
+        /// </summary>
+        /// <param name="d">The direction.</param>
+        public static explicit operator Angle(Dim2.Direction d)
+        {
+            return new Angle(d.Radians);
         }
     }
 }

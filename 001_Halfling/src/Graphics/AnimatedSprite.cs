@@ -2,7 +2,6 @@ namespace Halfling.Graphics
 {
 	using Halfling.Geometry;
 	using Halfling.Graphics;
-	using Halfling.Math;
 	using Halfling.Serialization;
 	using Halfling.Timing;
 	using System;

@@ -2,7 +2,6 @@ using System;
 
 using Halfling.Geometry;
 using Halfling.PortableHashing;
-using Halfling.Math;
 using Halfling.Graphics;
 
 namespace Halfling.Graphics

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Halfling.Serialization;
 using Halfling.TreeData;
 using System.Reflection;
-using Halfling.Graphics;
 
 namespace Halfling.Gui {
 	/// <summary>
@@ -160,6 +158,16 @@ namespace Halfling.Gui {
 			return source.GetCustomAttributes ( attribute, false ) [ 0 ];
 		}
 
+
+		/// <summary>
+		/// Deserializes a gui from the specified tree data node, keeping its tags as they are.
+		/// </summary>
+		/// <param name="ser">the GuiSerializer serializer to use for deserialization.</param>
+		/// <param name="node">the node to deserialize from.</param>
+		/// <returns>the newly deserialized, fully built Gui.</returns>
+		protected IGui DeserializeGui ( Serializer ser, INode node ) {
+			return DeserializeGui ( ser, node, "" );
+		}
 
 		/// <summary>
 		/// Deserializes a gui from the specified tree data node, with an additional string appended to the tags.

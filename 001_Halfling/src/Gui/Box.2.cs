@@ -64,7 +64,7 @@ namespace Halfling.Gui
                 Holdable = settings.HorizontalScrollbarHoldable,
                 IncrementCount = settings.HorizontalScrollbarIncrementCount,
                 Visible = false,
-                PaddleShape = ScrollbarPaddleShape.Custom
+                PaddleShape = PaddleShape.Custom
             };
             this._sbh.ValueChanged += this.OnScrolled;
             ((IGui)this._sbh).SettableParent = this;
@@ -75,7 +75,7 @@ namespace Halfling.Gui
                 Holdable = settings.VerticalScrollbarHoldable,
                 IncrementCount = settings.VerticalScrollbarIncrementCount,
                 Visible = false,
-                PaddleShape = ScrollbarPaddleShape.Custom
+                PaddleShape = PaddleShape.Custom
             };
             this._sbv.ValueChanged += this.OnScrolled;
             ((IGui)this._sbv).SettableParent = this;

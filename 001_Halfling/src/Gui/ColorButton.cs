@@ -47,7 +47,7 @@ namespace Halfling.Gui {
 		/// </summary>
 		protected override void DrawCenter(Display dis, ISprite sprite, Vector scale, IntRect pos) {
 			// Draw the color instead of the texture
-			GuiRenderer.DrawSprite(dis, new Sprite(null, TextureMode.Point, (IntColor) Color, Vector.Zero, Geometry.Dim2.Rect.Zero), scale, pos, this);
+			GuiRenderer.DrawSprite(dis, new Sprite(null, TextureMode.Point, (IntColor) Color, Vector.Zero, Geometry.Dim2.Rect.Zero), scale, pos, this, 4);
 		}
 
 		#endregion

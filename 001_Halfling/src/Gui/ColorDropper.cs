@@ -1,8 +1,5 @@
 using Halfling.Geometry.Dim2;
 using Halfling.Graphics;
-using Halfling.Input;
-using Halfling.Timing;
-using Halfling.Serialization;
 
 namespace Halfling.Gui {
 	public class ColorDropper
@@ -24,7 +21,7 @@ namespace Halfling.Gui {
 			// Draw the currently selected item in the middle
 			if (Target.SelectedChildren.Count > 0) {
 				// The item's data colour tints an untextured sprite to fill the centre.
-				GuiRenderer.DrawSprite(dis, new Sprite(null, TextureMode.Point, Target.SelectedChildren[0].Data, Vector.Zero, Geometry.Dim2.Rect.Zero), scale, pos, this);
+				GuiRenderer.DrawSprite(dis, new Sprite(null, TextureMode.Point, Target.SelectedChildren[0].Data, Vector.Zero, Geometry.Dim2.Rect.Zero), scale, pos, this, 4);
 			} else {
 				base.DrawCenter(dis, sprite, scale, pos);
 			}

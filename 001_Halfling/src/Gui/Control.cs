@@ -452,9 +452,9 @@ namespace Halfling.Gui
         public IParent Parent { get; private set; }
 
         /// <summary>
-        /// Not to be used.
+        /// The parent, to be set only by the parent itself when it adds or removes this control.
         /// </summary>
-        IParent IGui.SettableParent
+        public IParent SettableParent
         {
             get {return Parent;}
             set
@@ -476,7 +476,7 @@ namespace Halfling.Gui
         /// A hidden control never counts as having reacted, even if _reacted is still set from an
         /// earlier frame.
         /// </summary>
-        bool IGui.Reacted {get {return _reacted && Visible;}}
+        public bool Reacted {get {return _reacted && Visible;}}
 
         bool _reacted;
 

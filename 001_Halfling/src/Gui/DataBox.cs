@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Halfling.Serialization;
 
 namespace Halfling.Gui
 {

@@ -1,7 +1,4 @@
 using System;
-using Halfling.Graphics;
-using Halfling.Resource;
-using Halfling.Geometry.Dim2;
 using Halfling.Serialization;
 using System.Collections.Generic;
 

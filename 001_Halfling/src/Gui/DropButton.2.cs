@@ -1,17 +1,12 @@
 using System;
 using System.Drawing;
-using Halfling;
 using Halfling.Audio;
 using Halfling.Graphics;
 using Halfling.Input;
 using Halfling.Timing;
 using Halfling.Cursors;
-using Halfling.Assets;
 using Halfling.Serialization;
 using Halfling.Geometry.Dim2;
-using Halfling.Tints;
-using Halfling.Trig;
-using Halfling.Paths;
 
 namespace Halfling.Gui
 {

@@ -1,6 +1,5 @@
 using System.Drawing;
 using Halfling.Graphics;
-using Halfling.Geometry.Dim2;
 using Halfling.Serialization;
 
 namespace Halfling.Gui

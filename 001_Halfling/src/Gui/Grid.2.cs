@@ -6,7 +6,6 @@ using Halfling.Cursors;
 using Halfling.Geometry.Dim2;
 using Halfling.Graphics;
 using Halfling.Input;
-using Halfling.MiscHelpers;
 using Halfling.Serialization;
 using Halfling.Timing;
 
@@ -126,7 +125,7 @@ namespace Halfling.Gui {
 				Holdable = settings.HorizontalScrollbarHoldable,
 				IncrementCount = settings.HorizontalScrollbarIncrementCount,
 				Visible = false,
-				PaddleShape = ScrollbarPaddleShape.Custom
+				PaddleShape = PaddleShape.Custom
 			};
 			_sbh.ValueChanged += OnScrolled;
 			((IGui)_sbh).SettableParent = this;
@@ -136,7 +135,7 @@ namespace Halfling.Gui {
 				Holdable = settings.VerticalScrollbarHoldable,
 				IncrementCount = settings.VerticalScrollbarIncrementCount,
 				Visible = false,
-				PaddleShape = ScrollbarPaddleShape.Custom
+				PaddleShape = PaddleShape.Custom
 			};
 			_sbv.ValueChanged += OnScrolled;
 			((IGui)_sbv).SettableParent = this;
@@ -518,7 +517,7 @@ namespace Halfling.Gui {
 					GuiRenderer.Clip (dis, scale, clientRect, this);
 				}
 
-				byte oldStencilRef = dis.State.StencilReference;
+				var oldStencilRef = dis.State.StencilReference;
 				bool oldStencilWriteEnabled = dis.State.StencilWritingEnable;
 				bool oldStencilEnabled = dis.State.StencilTestingEnable;
 

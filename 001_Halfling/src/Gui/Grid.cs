@@ -1,16 +1,5 @@
-using System.Drawing;
-using Halfling;
-using Halfling.Audio;
-using Halfling.Cursors;
 using Halfling.Graphics;
-using Halfling.Input;
-using Halfling.Timing;
-using Halfling.Geometry.Dim2;
-using Halfling.Trig;
-using Halfling.Tints;
-using Halfling.Paths;
 using Halfling.Serialization;
-using Halfling.Assets;
 
 namespace Halfling.Gui
 {

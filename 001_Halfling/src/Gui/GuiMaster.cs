@@ -119,7 +119,7 @@ namespace Halfling.Gui
                 throw new ArgumentNullException("mouse");
             }
 
-            _clientInputState = mouse.ButtonIsDown(MouseButton.Left) ? InputState.Pressed : InputState.Over;
+            _clientInputState = mouse.ButtonIsDown(MouseButton.Left) ? InputState.Down : InputState.Over;
 
             // With no controller the volume passed down is 1.
             double volume = VolumeController != null ? VolumeController.Volume : 1;
@@ -230,7 +230,7 @@ namespace Halfling.Gui
         /// <param name="child">child IGui</param>
         InputState IParent.GetClientInputState(IGui child)
         {
-            // Every child gets the same state: Pressed while the left button was down at the last
+            // Every child gets the same state: Down while the left button was down at the last
             // Input, otherwise Over.
             return _clientInputState;
         }

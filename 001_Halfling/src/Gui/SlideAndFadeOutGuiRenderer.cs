@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Halfling.Application;
 using Halfling.Geometry.Dim2;
-using Halfling.Geometry.Dim3;
+using Matrix = Halfling.Geometry.Dim3.Matrix;
 using Halfling.Graphics;
 using Halfling.Graphics.Text;
 using Halfling.Random;
@@ -336,7 +336,7 @@ namespace Halfling.Gui
         /// <returns></returns>
         protected virtual IntRect GetPosition(IntRect pos, Time startTime)
         {
-            return new IntRect(GetLoc(pos.Location, startTime), pos.Size);
+            return new IntRect((System.Drawing.Point)GetLoc(pos.Location, startTime), pos.Size);
         }
 
         /// <summary>
@@ -348,7 +348,7 @@ namespace Halfling.Gui
         protected virtual IntRect? GetPosition(IntRect? pos, Time startTime)
         {
             if (pos.HasValue)
-                return new IntRect(GetLoc(pos.Value.Location, startTime), pos.Value.Size);
+                return new IntRect((System.Drawing.Point)GetLoc(pos.Value.Location, startTime), pos.Value.Size);
             else
                 return null;
         }

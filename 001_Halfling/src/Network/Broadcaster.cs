@@ -60,6 +60,17 @@ namespace Halfling.Network
 			return OpenChannel( GetAvailableID(), Messenger.Port, priority );
 		}
 
+		/// <summary>Attempts to open a new channel with the specified ID on the Messenger's port, with priority 0.</summary>
+		/// <param name="id">The ID for the new channel.</param>
+		/// <param name="mode">Must be <see cref="TransmitMode.Untracked"/>.</param>
+		/// <exception cref="System.ArgumentException"><paramref name="mode"/> is not Untracked.</exception>
+		public BroadcastChannel OpenChannel( int id, TransmitMode mode )
+		{
+			if( mode != TransmitMode.Untracked )
+				throw new System.ArgumentException( "BroadcastChannels must use the Untracked TransmitMode." );
+			return OpenChannel( id, 0 );
+		}
+
 		/// <summary>Closes all open BroadcastChannels.</summary>
 		public void CloseAllChannels()
 		{
@@ -127,13 +138,13 @@ namespace Halfling.Network
 			get { return this[id]; }
 		}
 		/// <summary>
-		/// Broadcast channels accept only the Unacknowledged mode. Any other mode throws before a
+		/// Broadcast channels accept only the Untracked mode. Any other mode throws before a
 		/// channel is opened.
 		/// </summary>
 		Channel IChannelManager<Channel>.Open( int id, TransmitMode mode, int priority )
 		{
 			// The two-argument OpenChannel uses the Messenger's port.
-			if( mode == TransmitMode.Unacknowledged )
+			if( mode == TransmitMode.Untracked )
 				return OpenChannel( id, priority );
 			else
 				throw new System.ArgumentException( "BroadcastChannels must use the Untracked TransmitMode." );
@@ -143,7 +154,7 @@ namespace Halfling.Network
 		/// </summary>
 		Channel IChannelManager<Channel>.Open( TransmitMode mode, int priority )
 		{
-			if( mode == TransmitMode.Unacknowledged )
+			if( mode == TransmitMode.Untracked )
 				return OpenChannel( priority );
 			else
 				throw new System.ArgumentException( "BroadcastChannels must use the Untracked TransmitMode." );
@@ -299,11 +310,11 @@ namespace Halfling.Network
 		}
 
 		/// <summary>
-		/// This is the same Unacknowledged-only rule as the Channel-typed Open.
+		/// This is the same Untracked-only rule as the Channel-typed Open.
 		/// </summary>
 		BroadcastChannel IChannelManager<BroadcastChannel>.Open( int id, TransmitMode mode, int priority )
 		{
-			if( mode == TransmitMode.Unacknowledged )
+			if( mode == TransmitMode.Untracked )
 				return OpenChannel( id, priority );
 			else
 				throw new System.ArgumentException( "BroadcastChannels must use the Untracked TransmitMode." );
@@ -314,7 +325,7 @@ namespace Halfling.Network
 		/// </summary>
 		BroadcastChannel IChannelManager<BroadcastChannel>.Open( TransmitMode mode, int priority )
 		{
-			if( mode == TransmitMode.Unacknowledged )
+			if( mode == TransmitMode.Untracked )
 				return OpenChannel( priority );
 			else
 				throw new System.ArgumentException( "BroadcastChannels must use the Untracked TransmitMode." );

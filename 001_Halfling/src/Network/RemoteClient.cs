@@ -90,6 +90,14 @@ namespace Halfling.Network
         public abstract RemoteChannel OpenChannel(int id, TransmitMode mode, int priority);
 
         /// <summary>
+        /// Opens a channel with the given ID and mode at priority 0.
+        /// </summary>
+        public RemoteChannel OpenChannel(int id, TransmitMode mode)
+        {
+            return OpenChannel(id, mode, 0);
+        }
+
+        /// <summary>
         /// Opens a channel over this end of the network connection.
         /// The channel will be created on the remote end of the network connection as well.
         /// </summary>

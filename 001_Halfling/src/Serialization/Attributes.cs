@@ -1,6 +1,4 @@
 using System;
-using Halfling.Collections;
-using Halfling.Reflection;
 
 namespace Halfling.Serialization
 {

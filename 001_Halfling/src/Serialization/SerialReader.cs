@@ -104,6 +104,13 @@ namespace Halfling.Serialization
       return (T)Read(s, path, typeof(T), skipCustomDeserializer, skipSelfDeserializer, forceNoOption, progressTracker);
     }
     /// <summary>
+    /// Fills the target from the reader's own location, honouring [Optional], with no tracker.
+    /// </summary>
+    public T Fill<T>(Serializer s, T target)
+    {
+      return Fill<T>(s, target, "", false, null);
+    }
+    /// <summary>
     /// Fills in the specified target object's fields and properties with deserialized data using
     /// the specified settings.
     /// </summary>

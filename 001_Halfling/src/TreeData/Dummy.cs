@@ -1,9 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using Microsoft.Scripting;
-using Microsoft.Scripting.Hosting;
-using IronPython.Hosting;
-using IronPython.Runtime;
 
 namespace Halfling.TreeData
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 
-using Halfling.Text;
 using Halfling.Parsing;
 using Halfling.Collections;
 
@@ -74,7 +73,8 @@ namespace Halfling.TreeData
 						new Transition(rCommentBlock, 9)
 					}),
 					new State(Task.Add, 8,-1, new Transition[] {
-						new Transition(rDivBegin, 3)
+						new Transition(rDivBegin, 3),
+						new Transition(rCommentBlock, 9)
 					}),
 					new State(Task.Add, 10,-2, new Transition[] {
 						new Transition(rDblQuote, 11),

@@ -1,6 +1,5 @@
 using System;
 using Tao.OpenAl;
-using Halfling.Maths;
 using Halfling.Threading;
 using Halfling.Timing;
 

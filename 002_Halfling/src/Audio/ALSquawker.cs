@@ -53,7 +53,19 @@ namespace Halfling.Audio
 			// Only one instance may exist at a time. Dispose clears _cur so a new one can then be
 			// created.
 			if (_cur != null)
+			{
+				GC.SuppressFinalize(this);
 				throw new InvalidOperationException("Only one ALSquawker may be created at a time.");
+			}
+
+			// The device is opened before anything else is set up, so a machine without a sound
+			// device fails here with nothing to undo, and the finalizer is skipped.
+			_device = Alc.alcOpenDevice(null);
+			if (_device == IntPtr.Zero)
+			{
+				GC.SuppressFinalize(this);
+				throw new ALCException("alcOpenDevice(null)", Alc.alcGetError(IntPtr.Zero));
+			}
 
 			_cur = this;
 
@@ -62,9 +74,6 @@ namespace Halfling.Audio
 			window.Restored += _windowRestoredHandler = new WeakEventHandler<EventArgs>(OnWindowGainedFocus);
 			window.Deactivated += _windowDeactivatedHandler = new WeakEventHandler<EventArgs>(OnWindowLostFocus);
 			window.Minimized += _windowMinimizedHandler = new WeakEventHandler<EventArgs>(OnWindowLostFocus);
-
-			_device = Alc.alcOpenDevice(null);
-			ALCException.ThrowIfError("alcOpenDevice(null)", _device);
 
 			_context = Alc.alcCreateContext(_device, IntPtr.Zero);
 			ALCException.ThrowIfError("alcCreateContext(_device)", _device);

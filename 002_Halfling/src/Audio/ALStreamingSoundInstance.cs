@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Halfling.Core;
 using Halfling.Timing;
 using Halfling.Threading;
 using Tao.OpenAl;

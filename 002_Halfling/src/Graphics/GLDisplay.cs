@@ -9,8 +9,7 @@ using BmpImage = System.Drawing.Bitmap;
 using BmpColor = System.Drawing.Color;
 using System.Drawing.Imaging;
 using Tao.OpenGl;
-using Halfling.Mathematics;
-using Halfling.Geometry.Dim3;
+using Matrix = Halfling.Geometry.Dim3.Matrix;
 using Halfling.Geometry.Dim2;
 using Halfling.Graphics;
 using Halfling.Weak;
@@ -943,13 +942,48 @@ namespace Halfling.Graphics
                 throw new InvalidOperationException("Cannot clear when the Display is not in a renderable state.");
         }
 
-        public override string SaveScreenShot(string filename)
+        public override unsafe string SaveScreenShot(string filename)
         {
             if (filename == null)
                 throw new ArgumentNullException("filename");
             if (_disposed)
                 throw new ObjectDisposedException(GetType().FullName);
-            throw new NotImplementedException();
+            // Between frames the back buffer still holds the frame just swapped to the screen
+            // (drivers that swap by copying keep it, and the front buffer of a window often
+            // cannot be read back); during a frame only the front buffer holds the shown frame.
+            // OpenGL returns rows bottom first, so they are written to the bitmap in reverse;
+            // alpha is set opaque, as the screen shows it.
+            Size size = ScreenSize;
+            int[] pixels = new int[size.Width * size.Height];
+            Gl.glReadBuffer(_canRender ? Gl.GL_FRONT : Gl.GL_BACK);
+            Gl.glPixelStorei(Gl.GL_PACK_ALIGNMENT, 4);
+            fixed (int* p = pixels)
+                Gl.glReadPixels(0, 0, size.Width, size.Height, Gl.GL_BGRA, Gl.GL_UNSIGNED_BYTE, (IntPtr)p);
+            Gl.glReadBuffer(Gl.GL_BACK);
+            using (BmpImage bmp = new BmpImage(size.Width, size.Height, PixelFormat.Format32bppArgb))
+            {
+                BitmapData data = bmp.LockBits(new Rectangle(Point.Empty, size), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
+                try
+                {
+                    for (int i = 0; i < pixels.Length; i++)
+                        pixels[i] |= unchecked((int)0xFF000000);
+                    for (int y = 0; y < size.Height; y++)
+                        System.Runtime.InteropServices.Marshal.Copy(pixels, (size.Height - 1 - y) * size.Width, data.Scan0 + y * data.Stride, size.Width);
+                }
+                finally
+                {
+                    bmp.UnlockBits(data);
+                }
+                // The format follows the extension; PNG for any other.
+                switch (System.IO.Path.GetExtension(filename).ToLowerInvariant())
+                {
+                    case ".bmp": bmp.Save(filename, ImageFormat.Bmp); break;
+                    case ".jpg": case ".jpeg": bmp.Save(filename, ImageFormat.Jpeg); break;
+                    case ".gif": bmp.Save(filename, ImageFormat.Gif); break;
+                    default: bmp.Save(filename, ImageFormat.Png); break;
+                }
+            }
+            return filename;
         }
 
         /// <summary>
@@ -967,6 +1001,16 @@ namespace Halfling.Graphics
             buffer.Append("  " + mode + "\n");
             buffer.Append("  triangles: " + _lastTriangleCount + "\n");
             return buffer.ToString();
+        }
+
+        /// <summary>
+        /// Registers a texture made other than by CreateTexture (a clone), so that it is reloaded
+        /// after a reset like the others.
+        /// </summary>
+        internal void AddTexture(GLTexture texture)
+        {
+            lock (_textures)
+                _textures.Add(new WeakReference<GLTexture>(texture));
         }
 
         internal void DelayAction(DelayedAction action)
@@ -1238,7 +1282,7 @@ namespace Halfling.Graphics
         {
             switch (changedProperty)
             {
-                case RenderStateProperty.Texture1:
+                case RenderStateProperty.Texture:
                     SetTexture(State.Texture);
                     break;
                 case RenderStateProperty.Texture2:
@@ -1641,14 +1685,12 @@ namespace Halfling.Graphics
         {
             // All four channels are enabled or disabled together. Per-channel masking is not
             // offered.
-            byte colorEnable = (byte)(colorWritingEnable ? 1 : 0);
-            Gl.glColorMask(colorEnable, colorEnable, colorEnable, colorEnable);
+            Gl.glColorMask(colorWritingEnable, colorWritingEnable, colorWritingEnable, colorWritingEnable);
         }
 
         private void SetDepthWritingEnable(bool depthWritingEnable)
         {
-            byte depthEnable = (byte)(depthWritingEnable ? 1 : 0);
-            Gl.glDepthMask(depthEnable);
+            Gl.glDepthMask(depthWritingEnable);
         }
 
         private void SetDepthTestingEnable(bool depthTestingEnable)

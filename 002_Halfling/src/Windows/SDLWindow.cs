@@ -37,9 +37,8 @@ namespace Halfling.Windows
             IsContextCreated = true;
             _size = size;
             _resizable = resizable;
-            // Audio starts here too, so this window is the only place SDL is set up for the whole
-            // process.
-            if (Sdl.SDL_Init(Sdl.SDL_INIT_VIDEO | Sdl.SDL_INIT_AUDIO) != 0)
+            // Only video: sound goes through OpenAL, so a machine without SDL audio still starts.
+            if (Sdl.SDL_Init(Sdl.SDL_INIT_VIDEO) != 0)
                 throw new SDLException("SDL_Init");
             // Needs SDL started; the list is read once here and later calls reuse it.
             PopulateAvailableFullscreenModes();
@@ -60,8 +59,7 @@ namespace Halfling.Windows
         ///	</summary>
         public override void Close()
         {
-            // Ends every SDL subsystem, audio included, and frees the flag so a new window can be
-            // created.
+            // Ends SDL and frees the flag so a new window can be created.
             Sdl.SDL_Quit();
             IsContextCreated = false;
             _closed = true;
@@ -150,6 +148,22 @@ namespace Halfling.Windows
         }
 
         public int WheelVelocity { get; private set; }
+
+        /// <summary>
+        /// Sets the window icon from an image file; it shows only if set before the display
+        /// creates the video mode.
+        /// </summary>
+        public void SetIcon(string iconPath)
+        {
+            if (_closed) throw new ObjectDisposedException(GetType().FullName);
+            if (iconPath == null) throw new ArgumentNullException("iconPath");
+
+            IntPtr icon = SdlImage.IMG_Load(iconPath);
+            if (icon == IntPtr.Zero)
+                throw new SDLException("IMG_Load", SdlImage.IMG_GetError());
+            Sdl.SDL_WM_SetIcon(icon, null);
+            Sdl.SDL_FreeSurface(icon);
+        }
 
         public void ResetWheelVelocity()
         {

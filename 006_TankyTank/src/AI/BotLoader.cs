@@ -8,7 +8,6 @@ using Halfling.Collections;
 using Halfling.Serialization;
 using Halfling.TreeData;
 using TankyTank.Game;
-using TankyTank.Structs;
 
 namespace TankyTank.AI
 {

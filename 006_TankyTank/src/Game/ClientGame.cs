@@ -93,14 +93,14 @@ namespace TankyTank.Game
 			if (server.IsChannelOpen(9))
 				criticalUpdateChannel = server[9];
 			else
-				criticalUpdateChannel = server.OpenChannel(9, TransmitMode.ReliableOrdered, 100);
+				criticalUpdateChannel = server.OpenChannel(9, TransmitMode.Ordered, 100);
 
 			// Turret aim is sent unreliable and sequenced. A late aim update is discarded instead
 			// of holding up newer ones.
-			turretUpdateChannel = server.OpenChannel(10, TransmitMode.UnreliableSequenced, 50);
+			turretUpdateChannel = server.OpenChannel(10, TransmitMode.Latest, 50);
 			// Chat messages are handled in onChatReceived, which clears Enqueue, so this channel's
 			// queue is never read.
-			chatChannel = server.OpenChannel(11, TransmitMode.ReliableOrdered, int.MinValue);
+			chatChannel = server.OpenChannel(11, TransmitMode.Ordered, int.MinValue);
 
 			server.Disconnected += onServerDisconnected;
 			chatChannel.MessageReceived += onChatReceived;
@@ -2075,7 +2075,7 @@ namespace TankyTank.Game
 
 		InputState IParent.GetClientInputState(IGui child)
 		{
-			return (App.Mouse.ButtonIsDown(MouseButton.Left)) ? InputState.Clicked : InputState.None;
+			return (App.Mouse.ButtonIsDown(MouseButton.Left)) ? InputState.Down : InputState.Normal;
 		}
 
 		System.Drawing.Point IParent.GetRelativeChildOffset(IGui child)

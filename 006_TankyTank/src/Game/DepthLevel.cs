@@ -1,6 +1,5 @@
 using System;
 
-using Halfling.System;
 using Halfling.Serialization;
 
 namespace TankyTank.Game {

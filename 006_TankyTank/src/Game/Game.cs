@@ -4,49 +4,26 @@ using System.IO;
 
 using Halfling.Application;
 using Halfling.Application.Bases;
-using Halfling.Application.IO;
-
-using Halfling.Graphics.RTD;
 
 using Halfling.Network;
 
-using Halfling.Display;
-using Halfling.Display.Input;
-using Halfling.Display.Viewports;
-
 using Halfling.Geometry.Dim2;
-using Halfling.Geometry.Dim2.Shapes;
 
 using Halfling.Timing;
 using Halfling.Random;
 
-using Halfling.Entities;
-
 using Xml = System.Xml;
 
 using TankyTank.Game.Tanks;
-using TankyTank.Game.Tanks.AI;
 using TankyTank.Game.Bullets;
 using TankyTank.Game.Doodads;
 using TankyTank.Game.Players;
 using TankyTank.Game.Teams;
 using TankyTank.Game.Roofs;
-using TankyTank.Game.Powerups;
 using TankyTank.Game.Hud;
 
-using Gfx = TankyTank.Graphics;
-using ScreenGfx = TankyTank.Graphics.Screens;
 using TankyTank.Modes;
-using TankyTank.Graphics;
-using TankyTank.Input;
-using TankyTank.Input.Kdl;
-using TankyTank.Utils;
-using TankyTank.Graphics.Effects;
-using TankyTank.Graphics.Sounds;
-using TankyTank.Graphics.Console;
-using TankyTank.Graphics.Screens;
 
-using TankyTank.Game.Tiles;
 using TankyTank.Game.Maps;
 
 

@@ -1,7 +1,5 @@
 using System;
 using Halfling;
-using Halfling.Net;
-using Halfling.Utils;
 using Halfling.Geometry;
 using Halfling.Geometry.Dim2;
 using Halfling.Graphics;

@@ -70,6 +70,11 @@ namespace TankyTank.Game
     public enum GameEndCause
     {
         /// <summary>
+        /// No cause given; the default, so it is what a host that quits sends its clients.
+        /// </summary>
+        Unknown,
+
+        /// <summary>
         /// The user intentionally quit the game.
         /// </summary>
         UserQuit,
@@ -85,7 +90,8 @@ namespace TankyTank.Game
         HostNotResponding,
 
         /// <summary>
-        /// One or more ModeMessages ended the game.
+        /// The mode ended the game, for example because a limit was reached; the end ID tells
+        /// which.
         /// </summary>
         Mode,
 

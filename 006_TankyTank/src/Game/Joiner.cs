@@ -125,7 +125,7 @@ namespace TankyTank.Game {
 			client.Disconnected += OnDisconnected;
 
 			// Channel 9 must match the channel the host uses for the map and init messages.
-			var channel = client.OpenChannel(9, TransmitMode.ReliableInOrder, 100);
+			var channel = client.OpenChannel(9, TransmitMode.Ordered, 100);
 
 			EventHandler<MessageReceivedEventArgs> handler = null;
 			// Detaches itself so only the first message is treated as the map.

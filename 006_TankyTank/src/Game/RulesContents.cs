@@ -9,13 +9,11 @@ using Halfling.PortableHashing;
 using Halfling.TreeData;
 using Halfling.Random;
 
-using TankyTank.Game.Rendering;
 using TankyTank.Game.Maps;
 using TankyTank.Game.Tanks;
 using TankyTank.Game.Doodads;
 using TankyTank.Game.Roofs;
 using TankyTank.Game.Hud;
-using TankyTank.Game.Weapons;
 
 namespace TankyTank.Game
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Net;
 using System.Threading;
 
@@ -98,9 +99,9 @@ namespace TankyTank.Game
 
 			Multicaster m=messenger.Multicaster;
 
-			criticalUpdateChannel	=m.OpenChannel(9,	TransmitMode.ReliableSequenced,	100);
-			turretUpdateChannel		=m.OpenChannel(10,	TransmitMode.ReliableLatest,	50);
-			chatChannel				=m.OpenChannel(11,	TransmitMode.ReliableSequenced,	int.MinValue);
+			criticalUpdateChannel	=m.OpenChannel(9,	TransmitMode.Ordered,	100);
+			turretUpdateChannel		=m.OpenChannel(10,	TransmitMode.Latest,	50);
+			chatChannel				=m.OpenChannel(11,	TransmitMode.Ordered,	int.MinValue);
 
 			chatChannel.ForwardMessages=true;
 
@@ -469,7 +470,8 @@ namespace TankyTank.Game
 				}
 				
 				GameEnd init=new GameEnd(cause,endID,Players.GetInitData(),Teams.GetInitData());
-				byte[] bytes=App.Serializer.BinarySerialize(init);
+				// The clients learn of the host quitting as an end without a cause.
+				byte[] bytes=App.Serializer.BinarySerialize(cause==GameEndCause.UserQuit?new GameEnd(GameEndCause.Unknown,endID,init.Players,init.Teams):init);
 
 				List<Client> clients=new List<Client>(Messenger);
 
@@ -676,6 +678,12 @@ namespace TankyTank.Game
 						break;
 					}
 
+					case CriticalUpdateType.TankTeam:
+					{
+						handleTankTeamUpdate(stream,mess.SourceClient);
+						break;
+					}
+
 					case CriticalUpdateType.PlayerTeam:
 					{
 						handlePlayerTeamUpdate(stream,mess.SourceClient);
@@ -838,6 +846,35 @@ namespace TankyTank.Game
 
 			if(!Players.Exists(sourcePlayer) || Players[sourcePlayer].Owner!=sender.UniqueID)
 				throw new InvalidOperationException("Client '"+sender.UniqueID+"' does not have permission to report an impact for player '"+sourcePlayer+"'.");
+		}
+
+		/// <summary>
+		/// Moves one tank to another team, under the same rules as the clients apply, and passes
+		/// the change on to every client.
+		/// </summary>
+		private void handleTankTeamUpdate(BinaryReader stream,Client sender)
+		{
+			TankTeamUpdate up=App.Serializer.BinaryDeserialize<TankTeamUpdate>(stream);
+
+			if(Tanks.Exists(up.TankID))
+			{
+				ServerTank tank=Tanks[up.TankID];
+
+				if(Mode.LockTeams && (tank.Team!=0 || Mode.DisallowInitTeamSelect))
+					throw new InvalidOperationException("A tank's team cannot be changed since teams are locked.");
+
+				if(tank.Owner!=sender.UniqueID)
+					throw new InvalidOperationException("Client '"+sender.UniqueID+"' does not have permission to update a tank owned by '"+tank.Owner+"'.");
+
+				if(up.NewTeam<0 || up.NewTeam>=Teams.Count)
+					throw new InvalidOperationException("Specified team '"+up.NewTeam+"' is out of range.");
+
+				tank.Team=up.NewTeam;
+
+				sendUpdate(criticalUpdateChannel,
+					CriticalUpdateType.TankTeam,
+					up);
+			}
 		}
 
 		private void handlePlayerTeamUpdate(BinaryReader stream,Client sender)

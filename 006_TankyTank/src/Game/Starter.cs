@@ -5,6 +5,7 @@ using Halfling.Network;
 using Halfling.TreeData;
 using TankyTank.AI;
 using TankyTank.Game.Maps;
+using TankyTank.Gui;
 using TankyTank.Modes;
 
 namespace TankyTank.Game {
@@ -38,7 +39,7 @@ namespace TankyTank.Game {
 							stateRunner,
 							serverMessenger,
 							null,
-							TransmitMode.UnreliableInOrder,
+							TransmitMode.Latest,
 							rules,
 							map,
 							mapPath.Filename,
@@ -230,7 +231,7 @@ namespace TankyTank.Game {
 							stateRunner,
 							serverMessenger,
 							null,
-							TransmitMode.UnreliableInOrder,
+							TransmitMode.Latest,
 							rules,
 							map,
 							scenario.MapPath.Filename,

@@ -4,12 +4,9 @@ using Halfling.Graphics;
 using Halfling.Application;
 using Halfling.Input;
 using Halfling.TreeData;
-using Halfling.Utils;
 using Halfling.Gui;
 using Halfling.Network;
 using TankyTank.Game;
-using TankyTank.Net;
-using TankyTank.Net.Msgs;
 using TankyTank.Modes;
 using TankyTank.Lobby;
 

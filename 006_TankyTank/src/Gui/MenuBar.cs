@@ -5,7 +5,6 @@ using Halfling.Graphics;
 using Halfling.Application;
 using Halfling.Input;
 using Halfling.TreeData;
-using Halfling.Utils;
 using Halfling.Gui;
 using TankyTank.Game;
 

@@ -10,7 +10,6 @@ using Halfling.Input;
 using Halfling.Network;
 using Halfling.Serialization;
 using Halfling.TreeData;
-using Halfling.Xml;
 using TankyTank.Game;
 using TankyTank.Gui;
 
@@ -386,7 +385,7 @@ namespace TankyTank.Lobby
                 app.Assets.HostDialog.GetDefaultGameName(),
                 app.Settings.Quickhost,
                 lm.ChannelManager,
-                lm is InternetLobbyManager ? TransmitMode.Reliable : TransmitMode.Unreliable);
+                lm is InternetLobbyManager ? TransmitMode.Garaunteed : TransmitMode.Untracked);
         }
 
         void onQuickhostSettingsClicked(object sender, System.EventArgs e)

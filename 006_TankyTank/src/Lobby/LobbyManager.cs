@@ -6,7 +6,6 @@ using System.Net.Sockets;
 using Halfling;
 using Halfling.Input;
 using Halfling.Network;
-using Halfling.Xml;
 using Halfling.Application;
 
 namespace TankyTank.Lobby
@@ -301,15 +300,15 @@ namespace TankyTank.Lobby
 
         public LanLobbyManager(App app, NetworkMessenger mes)
             : base(app, mes,
-                mes.Broadcaster.OpenChannel(0, TransmitMode.Unreliable),
-                mes.Broadcaster.OpenChannel(1, TransmitMode.Unreliable),
-                mes.Broadcaster.OpenChannel(2, TransmitMode.Unreliable),
-                mes.Broadcaster.OpenChannel(3, TransmitMode.Unreliable),
-                mes.Broadcaster.OpenChannel(4, TransmitMode.Unreliable),
-                mes.Broadcaster.OpenChannel(5, TransmitMode.Unreliable),
-                mes.Broadcaster.OpenChannel(6, TransmitMode.Unreliable),
+                mes.Broadcaster.OpenChannel(0, TransmitMode.Untracked),
+                mes.Broadcaster.OpenChannel(1, TransmitMode.Untracked),
+                mes.Broadcaster.OpenChannel(2, TransmitMode.Untracked),
+                mes.Broadcaster.OpenChannel(3, TransmitMode.Untracked),
+                mes.Broadcaster.OpenChannel(4, TransmitMode.Untracked),
+                mes.Broadcaster.OpenChannel(5, TransmitMode.Untracked),
+                mes.Broadcaster.OpenChannel(6, TransmitMode.Untracked),
                 null,
-                mes.Broadcaster.OpenChannel(8, TransmitMode.Unreliable))
+                mes.Broadcaster.OpenChannel(8, TransmitMode.Untracked))
         {
             this.app = app;
             this.mes = mes;
@@ -349,15 +348,15 @@ namespace TankyTank.Lobby
 
         public InternetLobbyManager(App app, NetworkMessenger mes, RemoteClient client, string lobbyName)
             : base(app, mes,
-                client.OpenChannel(0, TransmitMode.Reliable),
-                client.OpenChannel(1, TransmitMode.Reliable),
-                client.OpenChannel(2, TransmitMode.Reliable),
-                client.OpenChannel(3, TransmitMode.Reliable),
-                client.OpenChannel(4, TransmitMode.Reliable),
-                client.OpenChannel(5, TransmitMode.Reliable),
-                client.OpenChannel(6, TransmitMode.Reliable),
-                client.OpenChannel(7, TransmitMode.Reliable),
-                client.OpenChannel(8, TransmitMode.Reliable))
+                client.OpenChannel(0, TransmitMode.Garaunteed),
+                client.OpenChannel(1, TransmitMode.Garaunteed),
+                client.OpenChannel(2, TransmitMode.Garaunteed),
+                client.OpenChannel(3, TransmitMode.Garaunteed),
+                client.OpenChannel(4, TransmitMode.Garaunteed),
+                client.OpenChannel(5, TransmitMode.Garaunteed),
+                client.OpenChannel(6, TransmitMode.Garaunteed),
+                client.OpenChannel(7, TransmitMode.Garaunteed),
+                client.OpenChannel(8, TransmitMode.Garaunteed))
         {
             this.app = app;
             this.mes = mes;

@@ -2,12 +2,9 @@ using Halfling;
 using Halfling.Game.Maps;
 using Halfling.Geometry;
 using Halfling.Geometry.Dim2;
-using Halfling.Mathematics;
 using Halfling.Random;
 using Halfling.Serialization;
 using Halfling.Timing;
-using Halfling.Utils;
-using TankyTank.FX;
 using TankyTank.Game;
 using TankyTank.Game.Bullets;
 using TankyTank.Game.Doodads;
@@ -15,10 +12,6 @@ using TankyTank.Game.Maps;
 using TankyTank.Game.Players;
 using TankyTank.Game.Tanks;
 using TankyTank.Game.Teams;
-using Halfling.Messaging;
-using Halfling.Script;
-using Halfling.Instructions;
-using Halfling.Animation;
 
 namespace TankyTank.Modes
 {

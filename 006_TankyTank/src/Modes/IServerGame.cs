@@ -2,11 +2,8 @@ using Halfling;
 using Halfling.Game.Maps;
 using Halfling.Geometry;
 using Halfling.Geometry.Dim2;
-using Halfling.Mathematics;
-using Halfling.Net;
 using Halfling.Random;
 using Halfling.Timing;
-using Halfling.Utils;
 using Halfling.Graphics;
 using Halfling.Audio;
 using TankyTank.Game;
@@ -18,13 +15,8 @@ using TankyTank.Game.Teams;
 using TankyTank.Game.Doodads;
 using TankyTank.Gui;
 using TankyTank.Game.Roofs;
-using TankyTank.Modes.Logic;
 using Halfling.Serialization;
 using System.Drawing;
-using Halfling.Messaging;
-using Halfling.Script;
-using Halfling.Instructions;
-using Halfling.Utils.Collections;
 using TankyTank.AI;
 
 namespace TankyTank.Modes

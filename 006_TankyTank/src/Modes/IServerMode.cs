@@ -3,7 +3,6 @@ using TankyTank.Game.Maps;
 using TankyTank.Game.Tanks;
 using TankyTank.Game.Players;
 using TankyTank.Game.Teams;
-using Halfling.Net;
 using TankyTank.Game.Bullets;
 using TankyTank.AI;
 using System.Drawing;

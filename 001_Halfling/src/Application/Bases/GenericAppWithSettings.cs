@@ -1,11 +1,8 @@
 namespace Halfling.Application.Bases
 {
 	using System.IO;
-	using System.Runtime.InteropServices;
 	using System.Drawing;
-	using Halfling;
-	using Halfling.Input;
-	using Halfling.Config;
+	using Path = Halfling.Path;
 	using Halfling.Graphics;
 	using Halfling.Serialization;
 	using Halfling.TreeData;
@@ -43,7 +40,7 @@ namespace Halfling.Application.Bases
 			
 			// Read once at startup; the Get* overrides below return these values and never reread
 			// the file.
-			this._initDeviceSettings = this.SettingsFile.TreeDeserialize<InitDeviceSettings>();
+			this._initDeviceSettings = this.Serializer.TreeDeserialize<InitDeviceSettings>( this.SettingsFile );
 		}
 		
 		/// <summary>

@@ -5,8 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-using Halfling.Utilities;
-
 #endregion
 
 namespace Halfling.Geometry.Containers
@@ -456,6 +454,15 @@ namespace Halfling.Geometry.Containers
                 positions[i] = _list[i].Position;
 
             return positions;
+        }
+
+        /// <summary>
+        /// Retrieves a read-only view of the geo objects that follows later changes to this list.
+        /// </summary>
+        /// <returns>A read-only wrapper around the list.</returns>
+        public System.Collections.ObjectModel.ReadOnlyCollection<Geo<TObj, TPos>> AsReadOnly()
+        {
+            return _list.AsReadOnly();
         }
 
         #region Sequential_Search_Methods

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Halfling.Geometry.Dim1;
 using Halfling.Geometry.Dim2;
 
 namespace Halfling.Geometry.Containers

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Drawing;
 
 using Halfling.Geometry.Dim2;
-using Halfling.Geometry.Dim3;
+using Matrix = Halfling.Geometry.Dim3.Matrix;
 using Halfling.PortableHashing;
 
 
@@ -986,6 +986,25 @@ namespace Halfling.Graphics.Text
                 }
             }
             return widest;
+        }
+
+        /// <summary>
+        /// A laid-out line: its words and its width in pixels.
+        /// </summary>
+        private class Line
+        {
+            public List<Word> Words;
+            public int Width;
+        }
+
+        /// <summary>
+        /// A word with the whitespace that ends it, and its width in pixels. A struct, so adding
+        /// it to a line stores a copy and the word being built can then be reset.
+        /// </summary>
+        private struct Word
+        {
+            public string Text;
+            public int Width;
         }
 
         #endregion

@@ -345,7 +345,7 @@ namespace Halfling.Scene.Dim2 {
 			// The render state must be applied before the quad is drawn, because the textures and
 			// functions in _props are what the draw uses.
 			dis.State.SetTo(_props);
-			dis.Draw(_quad);
+			dis.Draw(ref _quad);
 		}
 
 		/// <summary>

@@ -105,7 +105,7 @@ namespace Halfling.Scene.Dim2 {
 		}
 
 		private void RemoveFromSearchContainer() {
-			if(_transformedShape != null) {
+			if(_transformedShape != null && Node.Root != null) {
 				Node.Root.CollisionSearchContainer.Remove(this, _transformedShape);
 			}
 		}

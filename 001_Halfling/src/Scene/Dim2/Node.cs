@@ -1551,7 +1551,7 @@ namespace Halfling.Scene.Dim2
                 component.InvokeDetaching(_node);
                 component.Node = null;
                 _node._components.Remove(component.GetType());
-                component.InvokeDetaching(_node);
+                component.InvokeDetached(_node);
                 _node.InvokeComponentRemoved(component);
 
                 return true;

@@ -165,7 +165,7 @@ namespace Halfling.Scene.Dim2
             // State is applied before the quad is drawn so the quad uses this sprite's textures
             // and functions.
             dis.State.SetTo(_props);
-            dis.Draw(_quad);
+            dis.Draw(ref _quad);
         }
 
         private void OnPointsChanged(object sender, EventArgs e)

@@ -168,7 +168,7 @@ namespace Halfling.Scene.Dim2
             _needsReAdd = false;
             // Removal is immediate rather than deferred, because Node.Root is reached through the
             // parent that is about to go.
-            Node.Root.Updateables.Remove(this);
+            if (Node.Root != null) Node.Root.Updateables.Remove(this);
         }
 
         private void OnEnabled(object sender, EventArgs e)

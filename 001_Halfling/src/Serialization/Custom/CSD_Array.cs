@@ -4,8 +4,6 @@ using System.Linq;
 using System.IO;
 using System.Xml;
 using Halfling.TreeData;
-using Halfling.TreeData.Binary;
-using Halfling.TreeData.Xml;
 
 namespace Halfling.Serialization.Custom
 {
@@ -136,7 +134,7 @@ namespace Halfling.Serialization.Custom
 
       curNode.RemoveAll();
       if (pt != null)
-        pt.PushRatio(curIndices.Count);
+        pt.PushRatio(a.GetLength(curIndices.Count));
       for (int i = 0; i < a.GetLength(curIndices.Count); i++)
       {
         // Each index becomes a child element named "i" plus the index; reading uses child order,
@@ -169,7 +167,7 @@ namespace Halfling.Serialization.Custom
       // Replaces the node with a list of exactly this dimension's length before filling it.
       List list = List.Replace(curNode, a.GetLength(curIndices.Count));
       if (pt != null)
-        pt.PushRatio(curIndices.Count);
+        pt.PushRatio(a.GetLength(curIndices.Count));
       for (int i = 0; i < a.GetLength(curIndices.Count); i++)
       {
         IListedNode field = list[i];
@@ -196,7 +194,7 @@ namespace Halfling.Serialization.Custom
       }
 
       if (pt != null)
-        pt.PushRatio(curIndices.Count);
+        pt.PushRatio(a.GetLength(curIndices.Count));
       for (int i = 0; i < a.GetLength(curIndices.Count); i++)
       {
         List<int> newIndices = new List<int>(curIndices);
@@ -309,7 +307,7 @@ namespace Halfling.Serialization.Custom
         return;
       }
       if (pt != null)
-        pt.PushRatio(curIndices.Count);
+        pt.PushRatio(dimensions[curIndices.Count]);
       // Lengths come from the header read earlier, so the stream must hold exactly the product of
       // the dimensions in elements.
       for (int i = 0; i < dimensions[curIndices.Count]; i++)

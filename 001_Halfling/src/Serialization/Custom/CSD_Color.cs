@@ -5,8 +5,6 @@ using System.IO;
 using System.Xml;
 using System.Drawing;
 using Halfling.TreeData;
-using Halfling.TreeData.Binary;
-using Halfling.TreeData.Xml;
 
 namespace Halfling.Serialization.Custom
 {

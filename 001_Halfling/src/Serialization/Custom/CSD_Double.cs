@@ -4,8 +4,6 @@ using System.IO;
 using System.Xml;
 using System.Globalization;
 using Halfling.TreeData;
-using Halfling.TreeData.Binary;
-using Halfling.TreeData.Xml;
 
 namespace Halfling.Serialization.Custom
 {

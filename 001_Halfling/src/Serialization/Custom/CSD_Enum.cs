@@ -4,8 +4,6 @@ using System.Linq;
 using System.IO;
 using System.Xml;
 using Halfling.TreeData;
-using Halfling.TreeData.Binary;
-using Halfling.TreeData.Xml;
 
 namespace Halfling.Serialization.Custom
 {

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using Halfling.TreeData;
-using Halfling.TreeData.Binary;
-using Halfling.TreeData.Xml;
 
 namespace Halfling.Serialization.Custom
 {

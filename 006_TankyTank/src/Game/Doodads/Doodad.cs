@@ -1,6 +1,5 @@
 using System;
 using Halfling.Geometry.Dim2;
-using TankyTank.Game.Doodads.Rules;
 
 namespace TankyTank.Game.Doodads
 {

@@ -1,11 +1,8 @@
 using System.Linq;
-using Halfling.Graphics.Sprites;
 using Halfling.Geometry.Dim2;
 using Halfling.Graphics;
-using Halfling.Application.Wpf;
 using Halfling.Application;
 using Halfling.Timing;
-using TankyTank.Game.Doodads.Rules;
 using TankyTank.Game.Maps;
 
 namespace TankyTank.Game.Doodads

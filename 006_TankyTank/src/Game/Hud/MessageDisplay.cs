@@ -8,21 +8,14 @@ using Halfling.Application.Bases;
 using Halfling.Input;
 using Halfling.Geometry;
 using Halfling.Geometry.Dim2;
-using Halfling.Geometry.Dim3;
-using Halfling.Geometry.Mapping;
 using Halfling.Graphics;
-using Halfling.Terrains;
 using Halfling.Timing;
 
-using TankyTank.Game.Rendering;
 
 using TankyTank.Game.Players;
 using TankyTank.Game.Tanks;
 using TankyTank.Game.Doodads;
 using TankyTank.Game.Maps;
-using TankyTank.Game.Networking;
-using TankyTank.Game.Networking.Packets;
-using TankyTank.Game.Weapons;
 using TankyTank.Game.Roofs;
 
 namespace TankyTank.Game.Hud

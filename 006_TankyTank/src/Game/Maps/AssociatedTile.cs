@@ -2,7 +2,6 @@ using Halfling.Game.Maps;
 using Halfling.Game.Maps.Terrain;
 using Halfling.Geometry.Dim2;
 using Halfling.Graphics;
-using Frame = Halfling.Graphics.Frame;
 using Halfling.Serialization;
 
 namespace TankyTank.Game.Maps

@@ -5,7 +5,6 @@ using Halfling.Graphics;
 using Halfling.Serialization;
 using Halfling.TreeData;
 using Halfling.Game.Maps.Terrain;
-using Halfling.Game.Maps.Properties;
 using Halfling.PortableHashing;
 
 namespace TankyTank.Game.Maps

@@ -6,8 +6,6 @@ using Halfling.TreeData;
 using Halfling.Graphics;
 using Halfling.Geometry;
 using Halfling.Geometry.Dim2;
-using Halfling.Game.Maps.Chains;
-using Halfling.Game.Maps.Properties;
 using Halfling.Game.Maps.Terrain;
 using Halfling.PortableHashing;
 

@@ -2,10 +2,8 @@ using System.Collections.Generic;
 using Halfling.Geometry.Dim2;
 using Halfling.Game.Maps.Terrain;
 using Halfling.Geometry;
-using Halfling.Modeling;
 using Halfling.Game.Maps;
 using System.Collections.ObjectModel;
-using Halfling.Messaging;
 
 namespace TankyTank.Game.Maps
 {

@@ -1,5 +1,4 @@
 using System.Linq;
-using Halfling.Game.Maps.Properties;
 using Halfling.Graphics;
 using Halfling.Serialization;
 using Halfling.Game.Maps.Terrain;

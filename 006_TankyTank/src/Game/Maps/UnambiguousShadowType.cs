@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Drawing;
 using Halfling;
+using Halfling.Game.Maps;
 using Halfling.Game.Maps.Terrain;
 using Halfling.Geometry.Dim2;
 using Halfling.Graphics;
@@ -83,7 +84,7 @@ namespace TankyTank.Game.Maps
 				// lies beneath it.
 				IntColor shadowColor = new IntColor(100, 0, 0, 0);
 				temp.Texture = shadowTexture;
-                temp.TextureMode = TextureMode.Blend;
+                temp.TextureMode = TextureMode.Filtered;
                 fillQuadSource(ref temp.Quad, shadowSource, Rotation);
 				temp.Quad.V1.Pos += Halfling.Geometry.Dim3.Vector.Zero;
                 // The corners are pushed out by the shadow length so the quad covers the tile plus
@@ -114,7 +115,7 @@ namespace TankyTank.Game.Maps
         /// </summary>
         public override TextureMode TextureMode
         {
-            get { return TextureMode.Blend; }
+            get { return TextureMode.Filtered; }
         }
 
         /// <summary>

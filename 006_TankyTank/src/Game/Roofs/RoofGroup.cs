@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Halfling.AppBase;
 using Halfling.Collections;
 using Halfling.Geometry;
 using Halfling.Geometry.Containers;
@@ -331,7 +330,7 @@ namespace TankyTank.Game.Roofs
 
                     // An edge lying on the same-side edge of another roof is not covered by it.
                     // Two roofs sharing a left line both keep that part as an outer left edge.
-                    if (coveredPart.Line.CoincidesWith(edgeToCheck))
+                    if (coveredPart.Line.CoincidesWith(edgeToCheck.Line))
                         continue;
 
                     isCovered = true;

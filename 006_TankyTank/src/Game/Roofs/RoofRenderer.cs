@@ -1,4 +1,3 @@
-using Halfling.AssetManager;
 using Halfling.Geometry;
 using Halfling.Geometry.Dim2;
 using Halfling.Geometry.Containers;

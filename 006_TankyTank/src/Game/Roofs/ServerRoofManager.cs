@@ -1,10 +1,8 @@
 namespace TankyTank.Game.Roofs {
     using System.Collections.Generic;
 
-    using Halfling.Graphics.Renderers;
 
     using TankyTank.Game.Maps;
-    using TankyTank.Networking.Server;
 
     /// <summary>
     /// Server-side roof manager; every roof and group it builds is a ServerRoof or ServerRoofGroup,

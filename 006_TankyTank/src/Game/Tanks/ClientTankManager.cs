@@ -4,6 +4,7 @@ namespace TankyTank.Game.Tanks
 
 	using Halfling.Geometry.Dim2;
 	using Halfling.Geometry.Dim3;
+	using Matrix = Halfling.Geometry.Dim3.Matrix;
 	using Halfling.Graphics;
 
 	/// <summary>
@@ -63,7 +64,7 @@ namespace TankyTank.Game.Tanks
 						c.DrawInfo();
 				}
 				display.PopState();
-			}, 0);
+			}, (DepthLevel)0);
 		}
 
 		/// <summary>

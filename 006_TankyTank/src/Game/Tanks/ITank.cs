@@ -1,4 +1,5 @@
 using System;
+using Halfling.Geometry;
 using Halfling.Geometry.Dim2;
 using System.Drawing;
 using TankyTank.AI;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Halfling.Game.Maps;
-using Halfling.Modeling;
 using Halfling.Geometry;
 
 namespace TankyTank.Game.Tanks

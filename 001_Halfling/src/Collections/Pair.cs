@@ -1,0 +1,17 @@
+namespace Halfling.Collections
+{
+	/// <summary>
+	/// Two values kept together.
+	/// </summary>
+	public struct Pair<T1, T2>
+	{
+		public T1 First;
+		public T2 Second;
+
+		public Pair(T1 first, T2 second)
+		{
+			First = first;
+			Second = second;
+		}
+	}
+}

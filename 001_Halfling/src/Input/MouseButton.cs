@@ -1,0 +1,10 @@
+namespace Halfling.Input {
+    /// <summary>
+    /// A mouse button.
+    /// </summary>
+    public enum MouseButton {
+        Left,
+        Right,
+        Middle,
+    }
+}
