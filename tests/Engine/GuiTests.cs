@@ -162,16 +162,15 @@ Menu {
         [Fact]
         public void AutoMenuBuildsControlsFromTreeDataAndTheyWork()
         {
-            Display dis = _dis;
             var file = new TreeFile();
             file.LocalChildren.Add(MenuData);
             var ser = new Serializer();
-            ser.RegisterCustomDeserializer(FontRenderer.CreateDeserializer(dis, true));
-            var gf = new GuiFactory(dis);
+            ser.RegisterCustomDeserializer(FontRenderer.CreateDeserializer(_dis, true));
+            var gf = new GuiFactory(_dis);
             ser.RegisterCustomSerializer((IGenericSerializer)gf);
             ser.RegisterCustomDeserializer((IGenericDeserializer)gf);
 
-            var menu = new AutoMenu(ser, file.FindAtPath("Menu"), dis);
+            var menu = new AutoMenu(ser, file.FindAtPath("Menu"), _dis);
             var buttons = (Box)menu.GetTaggedGui("buttons");
             var ok = (Button)menu.GetTaggedGui("ok");
             var list = (ListBox)menu.GetTaggedGui("list");
@@ -203,9 +202,9 @@ Menu {
             Assert.Equal("b", drop.Text);
             Assert.False(dropList.Visible);
 
-            dis.BeginFrame();
-            menu.Draw(dis, d.Clock);
-            dis.EndFrame();
+            _dis.BeginFrame();
+            menu.Draw(_dis, d.Clock);
+            _dis.EndFrame();
         }
 
         private class RecordingRenderer : IGuiRenderer
@@ -220,32 +219,31 @@ Menu {
         [Fact]
         public void MouseoverTransitionCrossFadesAChangedSpriteOfAPiece()
         {
-            Display dis = _dis;
             var clock = new StandardClock { Time = new Time(10) };
             var next = new RecordingRenderer();
-            var r = new MouseoverTransitionGuiRenderer(dis, clock, null, new Time(1), Time.Zero, next);
+            var r = new MouseoverTransitionGuiRenderer(_dis, clock, null, new Time(1), Time.Zero, next);
             var gui = new Control();
             var red = new Sprite(null, TextureMode.Point, new IntColor(255, 255, 0, 0), Vector.Zero, Rect.Zero);
             var blue = new Sprite(null, TextureMode.Point, new IntColor(255, 0, 0, 255), Vector.Zero, Rect.Zero);
             var one = new Vector(1, 1);
 
             // First sight, and an equal sprite rebuilt, pass straight through.
-            r.DrawSprite(dis, red, one, IntRect.Zero, gui, 4);
-            r.DrawSprite(dis, new Sprite(red), one, IntRect.Zero, gui, 4);
+            r.DrawSprite(_dis, red, one, IntRect.Zero, gui, 4);
+            r.DrawSprite(_dis, new Sprite(red), one, IntRect.Zero, gui, 4);
             Assert.Equal(new[] { red.Color, red.Color }, next.Drawn.ConvertAll(sp => sp.Color));
 
             next.Drawn.Clear();
-            r.DrawSprite(dis, blue, one, IntRect.Zero, gui, 4);
+            r.DrawSprite(_dis, blue, one, IntRect.Zero, gui, 4);
             clock.Time = new Time(10.25);
-            r.DrawSprite(dis, blue, one, IntRect.Zero, gui, 4);
+            r.DrawSprite(_dis, blue, one, IntRect.Zero, gui, 4);
             // Another piece of the same gui has its own record.
-            r.DrawSprite(dis, blue, one, IntRect.Zero, gui, 0);
+            r.DrawSprite(_dis, blue, one, IntRect.Zero, gui, 0);
             Assert.Equal(new[] { red.Color, new IntColor(0, 0, 0, 255), new IntColor(191, 255, 0, 0), new IntColor(63, 0, 0, 255), blue.Color },
                 next.Drawn.ConvertAll(sp => sp.Color));
 
             next.Drawn.Clear();
             clock.Time = new Time(11.5);
-            r.DrawSprite(dis, blue, one, IntRect.Zero, gui, 4);
+            r.DrawSprite(_dis, blue, one, IntRect.Zero, gui, 4);
             Assert.Equal(new ISprite[] { blue }, next.Drawn);
         }
 
@@ -363,12 +361,11 @@ Menu {
         [Fact]
         public void ListBoxKeepsOneSelectionAndReportsIt()
         {
-            var dis = _dis;
-            var list = new ListBox(dis) { Position = new IntRect(0, 0, 200, 200) };
+            var list = new ListBox(_dis) { Position = new IntRect(0, 0, 200, 200) };
             var items = new List<ListButton>();
             for (int i = 0; i < 3; i++)
             {
-                var item = new ListButton(dis, Button.ButtonSettings.Default) { Text = "item" + i, Position = new IntRect(0, i * 40, 150, 30) };
+                var item = new ListButton(_dis, Button.ButtonSettings.Default) { Text = "item" + i, Position = new IntRect(0, i * 40, 150, 30) };
                 items.Add(item);
                 list.Add(item);
             }

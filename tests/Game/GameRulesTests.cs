@@ -166,7 +166,7 @@ namespace Tests.Game
             Assert.Equal(7, s.BinaryDeserialize<int>(Receive(s, channel, CriticalUpdateType.PlayerLeave)));
             Assert.False(server.Players.Exists(7));
             Assert.False(server.Players.ExistsNamed("Bob"));
-            Assert.Throws<System.Collections.Generic.KeyNotFoundException>(() => server.Players.Leave(7));
+            Assert.Throws<InvalidOperationException>(() => server.Players.Leave(7));
         }
 
         [Fact]

@@ -46,7 +46,7 @@ namespace Halfling.Gui
         /// </summary>
         public void Clip(Display dis, Vector scale, IntRect pos, IGui gui)
         {
-            //dis.State.IntersectClippers(pos);
+            dis.State.IntersectClippers(pos);
         }
 
         /// <summary>

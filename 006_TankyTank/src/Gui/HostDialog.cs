@@ -10,16 +10,12 @@ using Halfling.Application;
 using Halfling.Input;
 using Halfling.Graphics;
 using Halfling.Network;
-using Halfling.Network.Sockets;
 using Halfling.Serialization;
 using TankyTank.Game;
 using TankyTank.AI;
 using TankyTank.Lobby;
-using TankyTank.Lobby.PacketBodies;
-using TankyTank.Lobby.PacketHeaders;
-using TankyTank.Maps;
 using TankyTank.Game.Maps;
-using TankyTank.Game.Modes;
+using TreeData = Halfling.TreeData;
 using TankyTank.Modes;
 
 namespace TankyTank.Gui
@@ -130,7 +126,7 @@ namespace TankyTank.Gui
 						app.Settings.HostDefaults.ModeDefaults.FindAtPath("mode_" + app.Assets.Modes[gameMode].ShortName),
 						enumerateBotInfos(),
 						lm.ChannelManager,
-						lm is InternetLobbyManager ? TransmitMode.All : TransmitMode.AllToServer);
+						lm is InternetLobbyManager ? TransmitMode.Garaunteed : TransmitMode.Untracked);
 					break;
 
 				default: throw new NotSupportedException("Unknown HostMode '" + mode + "'.");
@@ -582,7 +578,7 @@ namespace TankyTank.Gui
 			// index is then used in botGuis because both lists are kept in step.
 			while (botBox.SettableParent != this.bots)
 			{
-				botBox = botBox.SettableParent;
+				botBox = (IGui)botBox.SettableParent;
 			}
 			return bots.IndexOf(botBox);
 		}

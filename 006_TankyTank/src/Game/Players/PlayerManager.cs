@@ -25,7 +25,9 @@ namespace TankyTank.Game.Players
         /// </summary>
         public virtual void Leave(int id)
         {
-            Player player = this[id];
+            Player player;
+            if (!players.TryGetValue(id, out player))
+                throw new InvalidOperationException("Player '" + id + "' does not exist.");
             players.Remove(id);
             order.Remove(player);
         }
