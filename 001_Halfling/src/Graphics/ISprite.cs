@@ -1,10 +1,12 @@
 using Halfling.Geometry.Dim2;
+using Halfling.Serialization;
 
 namespace Halfling.Graphics
 {
     /// <summary>
     /// Render state properties plus the colour, size and source areas to draw them with.
     /// </summary>
+    [DeserializeAs(typeof(Sprite))]
     public interface ISprite : IRenderStateProperties
     {
         IntColor Color { get; }

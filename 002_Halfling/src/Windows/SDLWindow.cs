@@ -300,6 +300,7 @@ namespace Halfling.Windows
                 // Cleared outright, because SDL keeps attributes from the last rebuild and would
                 // otherwise keep multisampling on.
                 Sdl.SDL_GL_SetAttribute(Sdl.SDL_GL_MULTISAMPLEBUFFERS, 0);
+                Sdl.SDL_GL_SetAttribute(Sdl.SDL_GL_MULTISAMPLESAMPLES, 0);
             }
 
             Sdl.SDL_GL_SetAttribute(Sdl.SDL_GL_DEPTH_SIZE, 24);

@@ -13,7 +13,6 @@ using TankyTank.Game;
 using TankyTank.Game.Maps;
 using TankyTank.Game.Doodads;
 using TankyTank.Game.Roofs;
-using TankyTank.Gui;
 using TankyTank.Modes;
 using Terrain = Halfling.Game.Maps.Terrain;
 using Tile = Halfling.Game.Maps.Tile<Halfling.Game.Maps.Terrain.TypeKey, Halfling.Game.Maps.Terrain.UnambiguousType<TankyTank.Game.Maps.GeneralType>>;
@@ -252,6 +251,7 @@ namespace TankyTank.MapEdit
 
 		protected override void Pushed(Controller con)
 		{
+			base.Pushed(con);
 			app.StopMenuMusic();
 
 			// A fresh default map is created on every entry; Popped disposes it.
@@ -267,6 +267,7 @@ namespace TankyTank.MapEdit
 
 		protected override void Popped(Controller con)
 		{
+			base.Popped(con);
 			map.Dispose();
 			map							= null;
 			resetUndoRedo();
@@ -800,7 +801,7 @@ namespace TankyTank.MapEdit
 			if(map == null)
 				return;
 			
-			app.Display.Clear(app.Rules.General.BackgroundColor, 1);
+			app.Display.Clear((IntColor)app.Rules.General.BackgroundColor, 1, 0);
 			
 			using(app.Display.PushState())
 			{

@@ -16,7 +16,7 @@ namespace Halfling.Graphics.Text
     /// quads.
     /// </summary>
     /// <remarks>
-    /// The characters are those of Latin-1 that print: space to '~' and no-break space to 'ÿ'.
+    /// The characters are those of Latin-1 that print: U+0020 to U+007E and U+00A0 to U+00FF.
     /// Glyphs are white with the coverage in the alpha channel, so the quad colour gives the text
     /// colour. Positions and sizes are in texture pixels.
     /// </remarks>
@@ -71,8 +71,8 @@ namespace Halfling.Graphics.Text
                 throw new ArgumentNullException("dis");
             if (font == null)
                 throw new ArgumentNullException("font");
-            // Each glyph is drawn at the top of a band with half a line of room above and below,
-            // since some ink (accents, '_') falls outside the font's line height.
+            // Each glyph is drawn with half a line of room above and below it, since some ink
+            // (accents, '_') falls outside the font's line height.
             int pad = font.Height / 2;
             int pitch = font.Height + 2 * pad + CellSpacing;
             int[] drawX = new int[256], drawY = new int[256];
