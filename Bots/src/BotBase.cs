@@ -15,9 +15,11 @@ namespace TankyTank.AIBots
 	public abstract class BotBase : IBot
 	{
 		/// <summary>
-		/// Steps between two path searches towards a goal that has not moved.
+		/// Steps between two path searches towards a goal that has not moved, and the fewest steps
+		/// between two searches when it moves.
 		/// </summary>
 		private const int ReplanSteps = 60;
+		private const int MovedReplanSteps = 10;
 
 		/// <summary>
 		/// The chassis must point this close to the next waypoint before the tank drives forward.
@@ -65,6 +67,7 @@ namespace TankyTank.AIBots
 		private int targetID = -1;
 
 		private Path path;
+		private bool planned;
 		private Vector pathGoal;
 		private int pathAge;
 
@@ -82,6 +85,7 @@ namespace TankyTank.AIBots
 			home = tank.Location;
 			targetID = -1;
 			path = null;
+			planned = false;
 			stuck = 0;
 			backOff = 0;
 		}
@@ -118,6 +122,7 @@ namespace TankyTank.AIBots
 			else
 			{
 				path = null;
+				planned = false;
 				stuck = 0;
 			}
 		}
@@ -211,7 +216,7 @@ namespace TankyTank.AIBots
 			for (int i = 0; i < tank.Rules.Turrets.Length; i++)
 			{
 				TurretRules rules = tank.Rules.Turrets[i];
-				if (!inRange(i, target, 1.0) || tank.Ammo < rules.Ammo || !tank.CanFire(i))
+				if (!inRange(i, target, 1.0) || tank.Ammo < rules.Ammo)
 					continue;
 				Vector from = tank.GetTurretLocation(i);
 				double dist = from.DistanceTo(target.Location);
@@ -238,20 +243,23 @@ namespace TankyTank.AIBots
 		private void driveTo(Vector goal, ref bool forward, ref bool reverse, ref bool left, ref bool right)
 		{
 			pathAge++;
-			if (path == null || pathAge > ReplanSteps || pathGoal.DistanceTo(goal) > game.Map.TileSize.X)
+			if (!planned || pathAge > ReplanSteps || (pathAge > MovedReplanSteps && pathGoal.DistanceTo(goal) > game.Map.TileSize.X))
 			{
 				path = game.Map.FindShortPath(tank.Location, goal);
+				planned = true;
 				pathGoal = goal;
 				pathAge = 0;
 			}
 
-			Vector waypoint = goal;
-			if (path != null)
+			while (path != null && !path.IsFinished && tank.Location.DistanceTo(path.CurrentNode) < arriveDistance())
 			{
-				while (!path.IsFinished && tank.Location.DistanceTo(path.CurrentNode) < arriveDistance())
-					path.GetNextNode();
-				waypoint = path.CurrentNode;
+				Vector reached = path.CurrentNode;
+				// A path that cannot see its next tile from the reached one stays put; head
+				// straight for the goal until the next search.
+				if (path.GetNextNode() == reached)
+					path = null;
 			}
+			Vector waypoint = path != null ? path.CurrentNode : goal;
 
 			if (backOff > 0)
 			{
@@ -271,7 +279,7 @@ namespace TankyTank.AIBots
 			{
 				stuck = 0;
 				backOff = BackOffSteps;
-				path = null;
+				planned = false;
 			}
 		}
 

@@ -6,6 +6,7 @@ using Halfling.Application;
 using Halfling.Application.Bases;
 using Halfling.Audio;
 using Halfling.Factories;
+using Halfling.Game.Maps.Terrain;
 using Halfling.Geometry.Dim2;
 using Halfling.Graphics;
 using Halfling.Graphics.Text;
@@ -117,8 +118,13 @@ namespace Tests.Game
         static ServerGame MakeServer(App app)
         {
             var ints = new[] { new int[16, 10], new int[16, 10] };
-            for (int y = 0; y < 7; y++)
-                ints[1][8, y] = 1;
+            var layers = app.Rules.Terrain.Layers;
+            for (int x = 0; x < 16; x++)
+                for (int y = 0; y < 10; y++)
+                {
+                    ints[0][x, y] = layers[0].Tiles.KeyOf("Grass");
+                    ints[1][x, y] = layers[1].Tiles.KeyOf(x == 8 && y < 7 ? "Wall" : "Empty");
+                }
             Map map = Map.Create(app, ints, new MapDoodad[0], new MapRoof[0]);
             map.SetupPathfinding();
             var server = new ServerGame(app, Blank<Runner>(), new Messenger(), null, TransmitMode.Latest, app.Rules, map, "test",
@@ -153,7 +159,16 @@ namespace Tests.Game
                     typeof(GenericApp).GetProperty("Display").SetValue(app, dis, null);
                     typeof(App).GetProperty("Rand").SetValue(app, new CurranRand(1), null);
                     var assets = Blank<Assets>();
-                    assets.Rules = s.TreeDeserialize<RulesContents>(new TreeFile(Constants.RulesFile));
+                    var rulesFile = new TreeFile(Constants.RulesFile);
+                    assets.Rules = s.TreeDeserialize<RulesContents>(rulesFile);
+                    // The serializer reads only the first of two members sharing an alias, so the
+                    // shadow tile sets (alias "Tiles", as the tile sets) are filled here until it
+                    // reads both.
+                    var layerNodes = (Parent)rulesFile.FindAtPath("Terrain/Layers");
+                    for (int i = 0; i < layerNodes.Count; i++)
+                        if (assets.Rules.Terrain.Layers[i].ShadowTiles == null)
+                            typeof(TerrainLayerRules).GetField("ShadowTiles").SetValue(assets.Rules.Terrain.Layers[i],
+                                s.TreeDeserialize<TileSet<GeneralShadowType>>(((Group)layerNodes[i])["Tiles"]));
                     typeof(App).GetProperty("Assets").SetValue(app, assets, null);
                     test(s, app);
                 }

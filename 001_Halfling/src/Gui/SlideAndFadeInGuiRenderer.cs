@@ -76,8 +76,9 @@ namespace Halfling.Gui
         public virtual void DrawSprite(Display dis, ISprite sprite, Vector scale, 
                                                 IntRect pos, IGui gui, int tileID)
         {
+            // An empty sprite slot (a setting left unset) draws nothing, as in the plain renderer.
             if (sprite == null)
-                throw new ArgumentNullException("sprite");
+                return;
             if (gui == null)
                 throw new ArgumentNullException("gui");
             

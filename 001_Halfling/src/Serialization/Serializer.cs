@@ -203,16 +203,9 @@ namespace Halfling.Serialization {
 			if (stream == null)
 				throw new ArgumentNullException("stream");
 			SerializationInfo si = getSerializationInfo(obj.GetType());
-			List<object> locked = enterLocks(obj, si);
-			try {
+			writeLocked(obj, si, obj.GetType(), () => "in binary form.", delegate {
 				binaryDump(stream, obj, si, progressTracker);
-			}
-			catch (Exception e) {
-				throw serializeError(e, "Unable to write " + obj.GetType().FullName + " in binary form.");
-			}
-			finally {
-				exitLocks(locked);
-			}
+			});
 		}
 
 		private void binarySerialize(BinaryWriter stream, object obj, Type type, bool skipCustom, bool skipSelf, ProgressTracker pt) {
@@ -222,8 +215,7 @@ namespace Halfling.Serialization {
 				throw new ArgumentNullException("type");
 			type = writtenType(obj, type);
 			SerializationInfo si = getSerializationInfo(type);
-			List<object> locked = enterLocks(obj, si);
-			try {
+			writeLocked(obj, si, type, () => "in binary form.", delegate {
 				if (!skipCustom && si.BinarySerializer != null)
 					si.BinarySerializer.Serialize(this, stream, obj, type, pt);
 				else if (!skipCustom && si.GenericSerializer != null)
@@ -239,13 +231,7 @@ namespace Halfling.Serialization {
 					binaryDump(stream, obj, si, pt);
 				else
 					throw new SerializeException("Type " + type.FullName + " cannot be written in binary form.");
-			}
-			catch (Exception e) {
-				throw serializeError(e, "Unable to write " + type.FullName + " in binary form.");
-			}
-			finally {
-				exitLocks(locked);
-			}
+			});
 		}
 
 		private void binaryDump(BinaryWriter stream, object obj, SerializationInfo si, ProgressTracker pt) {
@@ -373,16 +359,9 @@ namespace Halfling.Serialization {
 				throw new ArgumentNullException("obj");
 			INode target = findOrMakeNode(node, path);
 			SerializationInfo si = getSerializationInfo(obj.GetType());
-			List<object> locked = enterLocks(obj, si);
-			try {
+			writeLocked(obj, si, obj.GetType(), () => "to node at path \"" + target.FullPath + "\".", delegate {
 				treeDump(target, obj, si, progressTracker);
-			}
-			catch (Exception e) {
-				throw serializeError(e, "Unable to write " + obj.GetType().FullName + " to node at path \"" + target.FullPath + "\".");
-			}
-			finally {
-				exitLocks(locked);
-			}
+			});
 		}
 
 		private void treeSerialize(INode node, object obj, Type type, bool skipCustom, bool skipSelf, ProgressTracker pt) {
@@ -397,8 +376,7 @@ namespace Halfling.Serialization {
 			}
 			type = writtenType(obj, type);
 			SerializationInfo si = getSerializationInfo(type);
-			List<object> locked = enterLocks(obj, si);
-			try {
+			writeLocked(obj, si, type, () => "to node at path \"" + node.FullPath + "\".", delegate {
 				if (!skipCustom && si.TreeSerializer != null)
 					si.TreeSerializer.Serialize(this, node, obj, type, pt);
 				else if (!skipCustom && si.GenericSerializer != null)
@@ -411,13 +389,7 @@ namespace Halfling.Serialization {
 					treeDump(node, obj, si, pt);
 				else
 					throw new SerializeException("Type " + type.FullName + " cannot be written to a tree.");
-			}
-			catch (Exception e) {
-				throw serializeError(e, "Unable to write " + type.FullName + " to node at path \"" + node.FullPath + "\".");
-			}
-			finally {
-				exitLocks(locked);
-			}
+			});
 		}
 
 		/// <summary>
@@ -615,16 +587,9 @@ namespace Halfling.Serialization {
 				throw new ArgumentNullException("obj");
 			XmlNode target = findOrMakeXmlNode(node, path);
 			SerializationInfo si = getSerializationInfo(obj.GetType());
-			List<object> locked = enterLocks(obj, si);
-			try {
+			writeLocked(obj, si, obj.GetType(), () => "to XML node \"" + target.Name + "\".", delegate {
 				xmlDump(target, obj, si, progressTracker);
-			}
-			catch (Exception e) {
-				throw serializeError(e, "Unable to write " + obj.GetType().FullName + " to XML node \"" + target.Name + "\".");
-			}
-			finally {
-				exitLocks(locked);
-			}
+			});
 		}
 
 		private void xmlSerialize(XmlNode node, object obj, Type type, bool skipCustom, bool skipSelf, ProgressTracker pt) {
@@ -640,8 +605,7 @@ namespace Halfling.Serialization {
 			}
 			type = writtenType(obj, type);
 			SerializationInfo si = getSerializationInfo(type);
-			List<object> locked = enterLocks(obj, si);
-			try {
+			writeLocked(obj, si, type, () => "to XML node \"" + node.Name + "\".", delegate {
 				if (!skipCustom && si.XmlSerializer != null)
 					si.XmlSerializer.Serialize(this, node, obj, type, pt);
 				else if (!skipCustom && si.GenericSerializer != null)
@@ -654,13 +618,7 @@ namespace Halfling.Serialization {
 					xmlDump(node, obj, si, pt);
 				else
 					throw new SerializeException("Type " + type.FullName + " cannot be written to XML.");
-			}
-			catch (Exception e) {
-				throw serializeError(e, "Unable to write " + type.FullName + " to XML node \"" + node.Name + "\".");
-			}
-			finally {
-				exitLocks(locked);
-			}
+			});
 		}
 
 		/// <summary>
@@ -1056,7 +1014,8 @@ namespace Halfling.Serialization {
 		/// <summary>
 		/// Collects the members marked [Serial] (or the format's own attribute), base classes first
 		/// and in declaration order within a class, so the binary order is fixed. A member hidden by
-		/// one of the same name in a subclass is left out: the most-derived one wins.
+		/// one of the same name in a subclass is left out: the most-derived one wins. Members of one
+		/// class may share a name, and each reads the same node.
 		/// </summary>
 		private static List<SerialMember> serialMembers(Type type, Type formatAttribute) {
 			List<SerialMember> result = new List<SerialMember>();
@@ -1067,6 +1026,7 @@ namespace Halfling.Serialization {
 				declared.Sort((a, b) => a.MetadataToken.CompareTo(b.MetadataToken));
 
 				List<SerialMember> level = new List<SerialMember>();
+				HashSet<string> levelAliases = new HashSet<string>();
 				foreach (MemberInfo member in declared) {
 					Attribute serial = Attribute.GetCustomAttribute(member, formatAttribute) ?? Attribute.GetCustomAttribute(member, typeof(SerialAttribute));
 					if (serial == null)
@@ -1077,8 +1037,9 @@ namespace Halfling.Serialization {
 					SerialMember m = new SerialMember();
 					m.Member = member;
 					m.Alias = alias != null ? alias.Alias : member.Name;
-					if (!seen.Add(m.Alias))
+					if (seen.Contains(m.Alias))
 						continue;
+					levelAliases.Add(m.Alias);
 					serialFlags(serial, out m.Read, out m.Write);
 					m.Optional = Attribute.IsDefined(member, typeof(OptionalAttribute));
 					ProgressWeightAttribute weight = (ProgressWeightAttribute)Attribute.GetCustomAttribute(member, typeof(ProgressWeightAttribute));
@@ -1086,6 +1047,7 @@ namespace Halfling.Serialization {
 					level.Add(m);
 				}
 				result.InsertRange(0, level);
+				seen.UnionWith(levelAliases);
 			}
 			return result;
 		}
@@ -1210,6 +1172,23 @@ namespace Halfling.Serialization {
 		private static void exitLocks(List<object> locked) {
 			for (int i = locked.Count - 1; i >= 0; i--)
 				Monitor.Exit(locked[i]);
+		}
+
+		/// <summary>
+		/// Runs write holding the object's locks; a failure is reported as "Unable to write
+		/// (type) (where)", where being asked for only then.
+		/// </summary>
+		private static void writeLocked(object obj, SerializationInfo si, Type type, Func<string> where, Action write) {
+			List<object> locked = enterLocks(obj, si);
+			try {
+				write();
+			}
+			catch (Exception e) {
+				throw serializeError(e, "Unable to write " + type.FullName + " " + where());
+			}
+			finally {
+				exitLocks(locked);
+			}
 		}
 
 		/// <summary>

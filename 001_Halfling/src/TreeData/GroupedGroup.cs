@@ -39,35 +39,7 @@ namespace Halfling.TreeData
 			this.insignificant1 = insignificant1;
 			this.equals = equals;
 			this.insignificant2 = insignificant2;
-			
-			Token t = tok.Read();
-			Token insignificant3;
-			if (t.IsInsignificant)
-			{
-				insignificant3 = t;
-				t = tok.Read();
-			}
-			else
-			{
-				insignificant3 = "";
-			}
-			// When the next token is not ";", it and any spacing before it belong to whatever
-			// follows. They go back to the caller through out1/out2, and this group keeps empty
-			// spacing and no semicolon.
-			if ((string)t == ";")
-			{
-				out1 = null;
-				out2 = null;
-				this.insignificant3 = insignificant3;
-				this.semicolon = t;
-			}
-			else
-			{
-				out1 = insignificant3;
-				out2 = t;
-				this.insignificant3 = "";
-				this.semicolon = "";
-			}
+			readSemicolon(tok, out insignificant3, out semicolon, out out1, out out2);
 		}
 
 		/// <summary>

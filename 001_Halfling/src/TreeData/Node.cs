@@ -192,8 +192,8 @@ namespace Halfling.TreeData
 		}
 
 		/// <summary>
-		/// Reads the optional ';' after a grouped node, in the way GroupedGroup does: when the next
-		/// token is no ';', it and its spacing go back to the caller through out1 and out2.
+		/// Reads the optional ';' after a grouped node: when the next token is no ';', it and its
+		/// spacing belong to whatever follows and go back to the caller through out1 and out2.
 		/// </summary>
 		internal static void readSemicolon(Tokenizer tok, out Token insignificant3, out Token semicolon, out Token out1, out Token out2)
 		{

@@ -65,9 +65,16 @@ namespace TankyTank.Gui
 
 		void refresh()
 		{
-			string map = Path.GetFileNameWithoutExtension(game.MapFile);
-			// Scenarios have no mode name, so only the map is named.
-			setText(title, string.IsNullOrEmpty(game.ModeName) ? map : string.Format(titleFormat, game.ModeName, map));
+			// A scenario's client has no map file and names the scenario as its mode, so the
+			// title names only what is there.
+			string map = game.MapFile == null ? "" : Path.GetFileNameWithoutExtension(game.MapFile);
+			string mode = game.ModeName ?? "";
+			if (map == "")
+				setText(title, mode);
+			else if (mode == "")
+				setText(title, map);
+			else
+				setText(title, string.Format(titleFormat, mode, map));
 			setText(instructions, game.Mode.GetInfoboardInstructions() ?? "");
 			setText(left, game.Mode.GetInfoboardTextLeft() ?? "");
 			setText(right, game.Mode.GetInfoboardTextRight() ?? "");

@@ -77,7 +77,7 @@ namespace TankyTank.Gui
 					mes.ConnectionRequestTimedOut += onTimedOut;
 				}
 
-				target = parseAddress(address);
+				target = ParseAddress(address);
 				waiting = true;
 				cancelled = false;
 				mes.ConnectTo(target, app.Serializer.BinarySerialize(Constants.GameplayVersionHash), int.MaxValue);
@@ -89,7 +89,10 @@ namespace TankyTank.Gui
 			}
 		}
 
-		static IPEndPoint parseAddress(string address)
+		/// <summary>
+		/// Reads "host[:port]"; the host may be a name, which is looked up.
+		/// </summary>
+		internal static IPEndPoint ParseAddress(string address)
 		{
 			string host = address.Trim();
 			int port = DefaultLobbyPort;

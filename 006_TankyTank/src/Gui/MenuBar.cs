@@ -37,6 +37,8 @@ namespace TankyTank.Gui
 			this.game = game;
 			this.runner = runner;
 			VolumeController = app.Settings;
+			// Draw shows the game first, so the bar must not clear it.
+			AutoClear = false;
 
 			hide = (Button)GetTaggedGui("hide");
 			zoom = (Label)GetTaggedGui("zoom");

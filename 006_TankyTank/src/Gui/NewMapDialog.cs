@@ -57,7 +57,7 @@ namespace TankyTank.Gui
 		/// <summary>
 		/// Reads one side of the map: true when the text is a whole number from min to max.
 		/// </summary>
-		static bool TryParseSide(string text, int min, int max, out int side)
+		internal static bool TryParseSide(string text, int min, int max, out int side)
 		{
 			return int.TryParse(text, NumberStyles.None, CultureInfo.InvariantCulture, out side)
 				&& side >= min && side <= max;

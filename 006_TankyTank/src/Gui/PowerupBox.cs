@@ -1,4 +1,3 @@
-using System;
 using Halfling.Gui;
 using Halfling.TreeData;
 using TankyTank.Game;

@@ -35,7 +35,7 @@ namespace TankyTank.Gui
 
 		INode itemNode;
 
-		// Written by the listing thread, read by Update.
+		// Written by the listing thread, read by Input.
 		readonly object fetchLock = new object();
 		int fetchSerial;
 		List<LobbyServerData> fetched;
@@ -77,9 +77,13 @@ namespace TankyTank.Gui
 			startFetch();
 		}
 
-		protected override void Update(Controller con, StateMethodInvoker updateParent)
+		/// <summary>
+		/// The menus get no updates (the app's update interval is negative), so the listing's
+		/// answer is picked up here, once a frame.
+		/// </summary>
+		protected override void Input(Controller con, StateMethodInvoker inputParent)
 		{
-			base.Update(con, updateParent);
+			base.Input(con, inputParent);
 
 			List<LobbyServerData> result;
 			string error;
@@ -145,26 +149,33 @@ namespace TankyTank.Gui
 
 		static List<LobbyServerData> readListing()
 		{
-			var result = new List<LobbyServerData>();
 			WebRequest request = WebRequest.Create(ListUrl);
 			request.Timeout = ListTimeout;
 
 			using (WebResponse response = request.GetResponse())
 			using (var reader = new StreamReader(response.GetResponseStream()))
 			{
-				string line;
-				while ((line = reader.ReadLine()) != null)
+				return ParseListing(reader);
+			}
+		}
+
+		/// <summary>
+		/// Reads the listing's "address:port" lines; lines of any other form are skipped.
+		/// </summary>
+		internal static List<LobbyServerData> ParseListing(TextReader reader)
+		{
+			var result = new List<LobbyServerData>();
+			string line;
+			while ((line = reader.ReadLine()) != null)
+			{
+				line = line.Trim();
+				int colon = line.LastIndexOf(':');
+				IPAddress ip;
+				int port;
+				if (colon > 0 && IPAddress.TryParse(line.Substring(0, colon), out ip) &&
+					int.TryParse(line.Substring(colon + 1), out port) && port > 0 && port < 65536)
 				{
-					line = line.Trim();
-					int colon = line.LastIndexOf(':');
-					IPAddress ip;
-					int port;
-					// Lines that are not "address:port" are skipped.
-					if (colon > 0 && IPAddress.TryParse(line.Substring(0, colon), out ip) &&
-						int.TryParse(line.Substring(colon + 1), out port) && port > 0 && port < 65536)
-					{
-						result.Add(new LobbyServerData(line, new IPEndPoint(ip, port)));
-					}
+					result.Add(new LobbyServerData(line, new IPEndPoint(ip, port)));
 				}
 			}
 

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using Halfling.Audio;
 using Halfling.Cursors;
@@ -138,9 +137,12 @@ namespace TankyTank.Gui
 			}
 		}
 
+		/// <summary>
+		/// The popup stays away once the match has ended.
+		/// </summary>
 		bool isShowing
 		{
-			get { return shown && game != null && app.Clock.Time >= showAt; }
+			get { return shown && game != null && !game.Runner.IsEnded && app.Clock.Time >= showAt; }
 		}
 
 		public override void Draw(Display dis, Clock clock)
@@ -185,7 +187,8 @@ namespace TankyTank.Gui
 			bool changeable = canChangeTeam;
 			bool canSpawn = CanSpawn(game.Teams.Count, selectedTeam, changeable);
 
-			team.Visible = game.Teams.Count > 1;
+			// A player the mode puts on a team itself has no team line until it has one.
+			team.Visible = game.Teams.Count > 1 && (changeable || selectedTeam != 0);
 			team.Text = selectedTeam == 0 ? noTeamText : string.Format(teamFormat, selectedTeam);
 
 			teams.Visible = changeable;
@@ -206,6 +209,9 @@ namespace TankyTank.Gui
 				note.Text = randomOnlyText;
 			else
 				note.Text = "";
+
+			// Hidden team rows shrink the box, so it is centred again.
+			DoPosition(app.Display);
 		}
 
 		void onTeamClicked(int number)

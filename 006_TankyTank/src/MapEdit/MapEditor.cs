@@ -132,6 +132,8 @@ namespace TankyTank.MapEdit
 		{
 			this.app				= app;
 			VolumeController			= app.Settings;
+			// Draw clears to the map background itself before the map and the gui.
+			AutoClear				= false;
 			spriteRenderer			= new SpriteRenderer(app);
 			saveMap					= (Button)GetTaggedGui("savemap");
 			loadMap					= (Button)GetTaggedGui("loadmap");
@@ -1206,7 +1208,7 @@ namespace TankyTank.MapEdit
 			Terrain.TypeKey[][] layers	= new Terrain.TypeKey[app.Rules.Terrain.Layers.Length][];
 			for(int layer = 0; layer < layers.Length; ++layer)
 			{
-				IList<Terrain.UnambiguousType <GeneralType>> genTypes = app.Rules.Terrain.Layers[layer].Tiles[0].GetUnambiguousTypes(0);
+				IList<Terrain.UnambiguousType <GeneralType>> genTypes = app.Rules.Terrain.Layers[layer].Tiles[app.Rules.Terrain.Layers[layer].Tiles.KeyOf(0)].GetUnambiguousTypes(0);
 				layers[layer]				= new Terrain.TypeKey[genTypes.Count];
 				for(int tile = 0; tile < genTypes.Count; ++tile)
 				{

@@ -127,17 +127,9 @@ namespace Halfling.Geometry.Dim2
 				Vector p;
 				return ShapeMath.Intersect(ShapeMath.Of(this), l, out p);
 			}
-			if (s is Circle)
+			if (s is Circle || s is Rect || s is Polygon)
 			{
-				return ((Circle)s).IntersectsWith(this);
-			}
-			if (s is Rect)
-			{
-				return ((Rect)s).IntersectsWith(this);
-			}
-			if (s is Polygon)
-			{
-				return ((Polygon)s).IntersectsWith(this);
+				return s.IntersectsWith(this);
 			}
 
 			return false;
@@ -165,15 +157,9 @@ namespace Halfling.Geometry.Dim2
 				Vector p;
 				return ShapeMath.Intersect(ShapeMath.Of(this), l, out p) ? (IShape)p : null;
 			}
-			if (s is Circle)
+			if (s is Circle || s is Rect)
 			{
-				var intr = ((Circle)s).FindIntersection(this);
-				return intr == null ? null : (IShape)intr.Value;
-			}
-			if (s is Rect)
-			{
-				var intr = ((Rect)s).FindIntersection(this);
-				return intr == null ? null : (IShape)intr.Value;
+				return s.FindIntersection(this);
 			}
 
 			throw new NotSupportedException("Intersection type not supported.");

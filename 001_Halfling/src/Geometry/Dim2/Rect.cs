@@ -272,18 +272,13 @@ namespace Halfling.Geometry.Dim2
 				double t0, t1;
 				return ShapeMath.Clip(l, this, out t0, out t1);
 			}
-			if (s is Circle)
-			{
-				var c = (Circle)s;
-				return DistanceSquaredTo(c.Center) <= c.Radius * c.Radius;
-			}
 			if (s is Rect)
 			{
 				return IntersectsWith((Rect)s);
 			}
-			if (s is Polygon)
+			if (s is Circle || s is Polygon)
 			{
-				return ((Polygon)s).IntersectsWith(this);
+				return s.IntersectsWith(this);
 			}
 
 			return false;
@@ -393,12 +388,6 @@ namespace Halfling.Geometry.Dim2
 				}
 				return best;
 			}
-			if (s is Circle)
-			{
-				var c = (Circle)s;
-				var d = Math.Max(0, Math.Sqrt(DistanceSquaredTo(c.Center)) - c.Radius);
-				return d * d;
-			}
 			if (s is Rect)
 			{
 				var r = (Rect)s;
@@ -406,7 +395,7 @@ namespace Halfling.Geometry.Dim2
 				var dy = Math.Max(0, Math.Max(r.Top - Bottom, Top - r.Bottom));
 				return dx * dx + dy * dy;
 			}
-			if (s is Polygon)
+			if (s is Circle || s is Polygon)
 			{
 				return s.DistanceSquaredTo(this);
 			}

@@ -133,21 +133,9 @@ namespace Halfling.Geometry.Dim2
 				// Ray's own rule, which leaves out touching at the ends.
 				return ((Ray)s).IntersectsWith(this);
 			}
-			if (s is Line)
+			if (s is Line || s is Circle || s is Rect || s is Polygon)
 			{
-				return ((Line)s).IntersectsWith(this);
-			}
-			if (s is Circle)
-			{
-				return ((Circle)s).IntersectsWith(this);
-			}
-			if (s is Rect)
-			{
-				return ((Rect)s).IntersectsWith(this);
-			}
-			if (s is Polygon)
-			{
-				return ((Polygon)s).IntersectsWith(this);
+				return s.IntersectsWith(this);
 			}
 
 			return false;
@@ -180,20 +168,9 @@ namespace Halfling.Geometry.Dim2
 				var intr = ((Ray)s).FindIntersection(this);
 				return intr == null ? null : (IShape)intr.Value;
 			}
-			if (s is Line)
+			if (s is Line || s is Circle || s is Rect)
 			{
-				var intr = ((Line)s).FindIntersection(this);
-				return intr == null ? null : (IShape)intr.Value;
-			}
-			if (s is Circle)
-			{
-				var intr = FindIntersection((Circle)s);
-				return intr == null ? null : (IShape)intr.Value;
-			}
-			if (s is Rect)
-			{
-				var intr = ((Rect)s).FindIntersection(this);
-				return intr == null ? null : (IShape)intr.Value;
+				return s.FindIntersection(this);
 			}
 
 			throw new NotSupportedException("Intersection type not supported.");
@@ -218,9 +195,7 @@ namespace Halfling.Geometry.Dim2
 		/// </summary>
 		public Segment? FindIntersection(Circle circle)
 		{
-			double t0, t1;
-			var l = ShapeMath.Of(this);
-			return ShapeMath.ClipToSegment(l, ShapeMath.Clip(l, circle, out t0, out t1), t0, t1);
+			return circle.FindIntersection(this);
 		}
 
 		#endregion

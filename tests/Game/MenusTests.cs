@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Runtime.Serialization;
+using Halfling;
+using Halfling.Application;
+using Halfling.Application.Bases;
+using Halfling.Audio;
+using Halfling.Factories;
+using Halfling.Graphics;
+using Halfling.Graphics.Text;
+using Halfling.Gui;
+using Halfling.Input;
+using Halfling.Serialization;
+using Halfling.Timing;
+using Halfling.TreeData;
+using Halfling.Windows;
+using TankyTank;
+using TankyTank.Gui;
+using Xunit;
+using Path = System.IO.Path;
+
+namespace Tests.Game
+{
+    /// <summary>
+    /// The menu screens and the taunter, on an app object that carries only what they read.
+    /// </summary>
+    [Collection("SDL window")]
+    public class MenusTests
+    {
+        static T Blank<T>()
+        {
+            return (T)FormatterServices.GetUninitializedObject(typeof(T));
+        }
+
+        static void Set(object target, Type type, string property, object value)
+        {
+            type.GetProperty(property).SetValue(target, value, null);
+        }
+
+        class FakeSound : Sound
+        {
+            public FakeSound(string file) : base(new AbsolutePath(file)) { }
+            public override int InstanceCount { get { return 0; } }
+            public override IEnumerable<SoundInstance> Instances { get { yield break; } }
+            public override Time Duration { get { return Time.Zero; } }
+        }
+
+        class RecordingSquawker : DummySquawker
+        {
+            public readonly List<string> Created = new List<string>();
+            public readonly List<KeyValuePair<Sound, double>> Played = new List<KeyValuePair<Sound, double>>();
+
+            public override Sound CreateSound(string filename)
+            {
+                Created.Add(Path.GetFileName(filename));
+                return new FakeSound(filename);
+            }
+
+            public override SoundInstance Play(Sound sound, double volume, double speed, bool loop)
+            {
+                Played.Add(new KeyValuePair<Sound, double>(sound, volume));
+                return null;
+            }
+        }
+
+        [Fact]
+        public void TaunterPlaysTheTauntNamedByAChatLine()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "taunts-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                File.WriteAllText(Path.Combine(folder, "gg.wav"), "");
+                File.WriteAllText(Path.Combine(folder, "Haha.ogg"), "");
+
+                var squawker = new RecordingSquawker();
+                var app = Blank<App>();
+                Set(app, typeof(GenericApp), "Squawker", squawker);
+                var settings = Blank<Settings>();
+                settings.SpeechVolume = 50;
+                Set(app, typeof(App), "Settings", settings);
+
+                var taunter = new Taunter(app, folder);
+                taunter.Play(" GG ");
+                taunter.Play("good game");
+                taunter.Play("gg wp");
+                taunter.Play("haha");
+                taunter.Play("gg");
+
+                // Name without extension, any case, spaces around ignored; other lines play nothing.
+                Assert.Equal(3, squawker.Played.Count);
+                Assert.Equal(new AbsolutePath(Path.Combine(folder, "gg.wav")), squawker.Played[0].Key.FilePath);
+                Assert.Equal(new AbsolutePath(Path.Combine(folder, "Haha.ogg")), squawker.Played[1].Key.FilePath);
+                Assert.Same(squawker.Played[0].Key, squawker.Played[2].Key);
+                Assert.Equal(Constants.GetVolumeFactor(50), squawker.Played[0].Value);
+                // Each sound is loaded once, when first needed.
+                Assert.Equal(new[] { "gg.wav", "Haha.ogg" }, squawker.Created);
+
+                // A missing folder means no taunts.
+                new Taunter(app, Path.Combine(folder, "none")).Play("gg");
+                Assert.Equal(3, squawker.Played.Count);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        class TestMouse : DummyMouse
+        {
+            public bool Down, WasDown;
+            public override bool ButtonIsDown(MouseButton b) { return b == MouseButton.Left && Down; }
+            public override bool ButtonWasDown(MouseButton b) { return b == MouseButton.Left && WasDown; }
+        }
+
+        /// <summary>
+        /// Builds the menu screens from the shipped GUI data on an 800x600 display (the screens'
+        /// own scale, so screen and gui coordinates agree).
+        /// </summary>
+        [Fact]
+        public void MenuScreensBuildFromTheGuiDataAndDialogsAnswerTheirCaller()
+        {
+            DeviceFactory factory = DeviceFactory.CurrentPlatform;
+            Window window = factory.CreateWindow("Menus test", new Point(0, 0), new Size(800, 600), false, false, null);
+            try
+            {
+                using (Display dis = factory.CreateDisplay(window, true, new DisplayMode(800, 600, 32), false, AntialiasMode.None, 0))
+                {
+                    var s = new Serializer();
+                    s.RegisterCustomDeserializer(FontRenderer.CreateDeserializer(dis, true));
+                    var textures = new TextureFactory(dis);
+                    s.RegisterCustomDeserializer((ITreeDeserializer)textures);
+                    var gf = new GuiFactory(dis);
+                    s.RegisterCustomSerializer((IGenericSerializer)gf);
+                    s.RegisterCustomDeserializer((IGenericDeserializer)gf);
+
+                    var gui = new TreeFile(Constants.GuiDataFile);
+                    FontRenderer.Default = s.TreeDeserialize<FontRenderer>(gui, "DefaultFont");
+                    Assert.NotNull(s.TreeDeserialize<Halfling.Cursors.Cursor>(gui, "DefaultCursor").Sprite.Texture);
+
+                    var mouse = new TestMouse();
+                    var con = new Controller(display: dis, mouse: mouse, keyboard: new DummyKeyboard(), clock: new StandardClock());
+                    var app = Blank<App>();
+                    Set(app, typeof(GenericApp), "Serializer", s);
+                    Set(app, typeof(GenericApp), "Display", dis);
+                    Set(app, typeof(GenericApp), "Controller", con);
+                    Set(app, typeof(App), "Settings", s.TreeDeserialize<Settings>(new TreeFile()));
+
+                    // Each constructor looks up every tag its screen uses and throws on a missing one.
+                    new MainMenu(app, gui.FindAtPath("MainMenu"));
+                    new MenuBar(app, gui.FindAtPath("MenuBar"), null, null);
+                    new ExitScreen(app, gui.FindAtPath("ExitScreen"));
+                    new OptionsDialog(app, gui.FindAtPath("Options"));
+                    new CreditsDialog(app, gui.FindAtPath("Credits"));
+                    new ScenarioDialog(app, gui.FindAtPath("Scenarios"));
+                    new QuickmatchSettingsDialog(app, gui.FindAtPath("QuickmatchSettings"));
+                    new Downloader(app, gui.FindAtPath("Downloader"));
+                    foreach (string name in new[] { "NewVersionMessage", "QuickmatchMapError", "QuickmatchAIError" })
+                        new MessageDialog(app, gui.FindAtPath(name), null);
+                    foreach (string name in new[] { "UnsavedMapChanges", "ConfirmOverwrite", "NewVersionDialog" })
+                        new YesNoDialog(app, gui.FindAtPath(name), null);
+
+                    // Yes closes the dialog first, then answers; the screen beneath is on top again
+                    // when the callback runs.
+                    var below = new State();
+                    var dialog = new YesNoDialog(app, gui.FindAtPath("ConfirmDelete"), null);
+                    var answers = new List<bool>();
+                    dialog.Callback = yes => { answers.Add(yes); Assert.Same(below, con.PeekState()); };
+                    con.PushState(below);
+                    con.PushState(dialog);
+
+                    // The yes button sits at (200, 190) + (45, 165) in the shipped layout.
+                    Point yesButton = new Point(300, 370);
+                    foreach (bool down in new[] { false, false, true, false })
+                    {
+                        mouse.WasDown = mouse.Down;
+                        mouse.Down = down;
+                        mouse.Location = yesButton;
+                        dialog.Input(dis, mouse, con.Keyboard, con.Clock, null, null);
+                    }
+                    Assert.Equal(new[] { true }, answers);
+                    Assert.Equal(1, con.StateCount);
+                }
+            }
+            finally
+            {
+                window.Close();
+            }
+        }
+    }
+}
