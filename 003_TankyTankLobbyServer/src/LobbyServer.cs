@@ -163,8 +163,10 @@ namespace TankyTank.LobbyServer {
                     }
                 }
                 // Fetching the response is what actually completes the POST. Its contents are not
-                // used.
+                // used, but it is closed: Mono keeps two connections a host open at most, so
+                // responses left open would stall the later posts.
                 WebResponse response = request.GetResponse();
+                response.Close();
             } catch (Exception x) {
                 Console.WriteLine("Error making public: " + x.Message);
             }

@@ -38,6 +38,11 @@ namespace TankyTank.AIBots
 		private const int StuckSteps = 30;
 		private const int BackOffSteps = 20;
 
+		/// <summary>
+		/// A chasing tank stops once a turret reaches the target within this share of its range.
+		/// </summary>
+		private const double HoldRangeShare = 0.6;
+
 		protected readonly IGame game;
 
 		/// <summary>
@@ -102,7 +107,7 @@ namespace TankyTank.AIBots
 			if (target != null)
 			{
 				aimLoc = leadAim(target);
-				hold = canHit(target, 0.6);
+				hold = canHit(target, HoldRangeShare);
 				if (attack)
 					fire(target, aimLoc, ref fireMouseLeft, ref fireMouseRight);
 			}

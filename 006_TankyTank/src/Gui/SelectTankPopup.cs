@@ -47,6 +47,8 @@ namespace TankyTank.Gui
 		bool shown;
 		Time showAt;
 		int selectedTeam;
+		// The player's team when the selection began; the server may move the player meanwhile.
+		int playerTeam;
 		// The user's last tank, remembered while it lives so its respawn can be requested.
 		bool hasLastTank;
 		int lastTankID;
@@ -119,7 +121,8 @@ namespace TankyTank.Gui
 		{
 			shown = true;
 			showAt = app.Clock.Time + Time.FromMilliseconds(milliseconds);
-			selectedTeam = game.Players[game.PlayerID].Team;
+			playerTeam = game.Players[game.PlayerID].Team;
+			selectedTeam = playerTeam;
 			refresh();
 		}
 
@@ -148,7 +151,17 @@ namespace TankyTank.Gui
 		public override void Draw(Display dis, Clock clock)
 		{
 			if (isShowing)
+			{
+				// A team the server gave the player while the popup was open replaces the pick.
+				int team = game.Players[game.PlayerID].Team;
+				if (team != playerTeam)
+				{
+					playerTeam = team;
+					selectedTeam = team;
+					refresh();
+				}
 				base.Draw(dis, clock);
+			}
 		}
 
 		public override void Input(Display dis, Mouse mouse, Keyboard kb, Clock clock, CursorManager cm, Squawker squawker)
@@ -236,7 +249,7 @@ namespace TankyTank.Gui
 
 			// The team change goes first on the same ordered channel, so the tank is made on the
 			// new team.
-			if (canChangeTeam && selectedTeam != game.Players[game.PlayerID].Team)
+			if (canChangeTeam && selectedTeam != 0 && selectedTeam != game.Players[game.PlayerID].Team)
 				game.SendPlayerTeamUpdate(new PlayerTeamUpdate(game.PlayerID, selectedTeam));
 
 			if (hasLastTank)

@@ -188,14 +188,14 @@ namespace Halfling.Geometry.Containers.Dim2
             public int FalseCount { get; private set; }
 
             /// <summary>
-            /// A uniform node leaves _isVertical at false, which is harmless because the flag is
-            /// read only while the node has children.
+            /// A uniform node still fixes its split direction, since Set may later split it.
             /// </summary>
             public BoolGridNode(IntRect region, Vector offset, Vector scale, bool value, IShapeTester<IShape, Rect> tester)
             {
                 _region = region;
                 _offset = offset;
                 _scale = scale;
+                _isVertical = region.Height > region.Width;
 
                 Rect = GetRect(region);
 
