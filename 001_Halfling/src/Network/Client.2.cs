@@ -477,10 +477,10 @@ namespace Halfling.Network
 
 				var old = p_name;
 
+				SendPlayerRename(value);
 				p_name = value;
 				if (Echo)
 					InvokePlayerRenamed(old, value, _id);
-				SendPlayerRename(value);
 			}
 		}
 		/// <summary>

@@ -316,6 +316,9 @@ namespace TankyTank.Game {
 			gameMode = mapParams.Second;
 			var gui = app.Assets.QuickmatchSettingsDialog.GetModeSettingsGui(gameMode);
 			gui.LoadSettings(qs.Modes[gameMode].Settings, app.Serializer);
+			// Written back so the mode reads every setting, including those the mode fixes, even
+			// from an empty or older saved node.
+			gui.SaveSettings(qs.Modes[gameMode].Settings, app.Serializer);
 			teams = gui.Teams;
 
 			var mapSize = Map.LoadMapSize(app, mapPath);

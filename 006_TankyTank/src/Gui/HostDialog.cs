@@ -223,6 +223,7 @@ namespace TankyTank.Gui
 			botGuis.Clear();
 			gameName.Text = GetDefaultGameName();
 			playerName.Text = app.Settings.PlayerName;
+			onChatInputChanged(chatInput, EventArgs.Empty);
 			foreach (ColorButton child in playerColor)
 			{
 				if (child.Color.ToArgb() == app.Settings.PlayerColor.ToArgb())

@@ -29,7 +29,6 @@ namespace TankyTank.Gui
 		/// Set while the lists are refilled, so their selection events are ignored.
 		/// </summary>
 		bool filling;
-		Texture preview;
 
 		ListBox modes;
 		ListBox maps;
@@ -215,14 +214,12 @@ namespace TankyTank.Gui
 			setPreview(selected ? Game.Maps.Map.LoadMinimapTexture(app, getMapFile(map)) : null);
 		}
 
+		/// <summary>
+		/// The old preview is not disposed: the mouse-over fade may still draw it for a while, so
+		/// it is left to the collector, as the host dialog does with its minimaps.
+		/// </summary>
 		void setPreview(Texture texture)
 		{
-			if (preview != null)
-			{
-				preview.Dispose();
-			}
-
-			preview = texture;
 			minimap.SetAllStateSprites(texture);
 		}
 

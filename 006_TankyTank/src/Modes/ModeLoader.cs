@@ -21,14 +21,15 @@ namespace TankyTank.Modes
         /// <summary>
         /// Each *.txt file in the folder that has Available set to true becomes a mode. A missing
         /// folder gives an empty array. Any file that fails to read or lacks a key is skipped
-        /// quietly, so a bad file only goes missing from the list.
+        /// quietly, so a bad file only goes missing from the list. Files are taken in name order,
+        /// as settings keep modes by index and the file system's own order varies.
         /// </summary>
         public static ModeDef[] GetModeDefs(Serializer s, AbsolutePath folder)
         {
             List<ModeDef> defs = new List<ModeDef>();
 
             if (Directory.Exists(folder))
-                foreach (var file in Directory.GetFiles(folder, "*.txt"))
+                foreach (var file in Directory.GetFiles(folder, "*.txt").OrderBy(f => f, StringComparer.OrdinalIgnoreCase))
                 {
                     try
                     {
@@ -59,7 +60,7 @@ namespace TankyTank.Modes
             List<ScenarioDef> defs = new List<ScenarioDef>();
 
             if (Directory.Exists(folder))
-                foreach (var file in Directory.GetFiles(folder, "*.txt"))
+                foreach (var file in Directory.GetFiles(folder, "*.txt").OrderBy(f => f, StringComparer.OrdinalIgnoreCase))
                 {
                     try
                     {
