@@ -253,15 +253,14 @@ namespace TankyTank.Scenarios
 			{
 				if(tank != game.UserTank)
 				{
-					// userKillMessages must have an entry for every enemy killed in the final
-					// phase, or indexing throws.
-					showKillMessage(userKillMessages[userKills]);
+					// The kill messages repeat from the first once all were shown.
+					showKillMessage(userKillMessages[userKills % userKillMessages.Length]);
 					userKills++;
 				}
 				else
 				{
 					if(instructorKills >= 0)
-						showKillMessage(instructorKillMessages[instructorKills]);
+						showKillMessage(instructorKillMessages[instructorKills % instructorKillMessages.Length]);
 					
 					instructorKills++;
 				}
