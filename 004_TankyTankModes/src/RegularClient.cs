@@ -14,6 +14,7 @@ using Halfling.Network;
 using Halfling.Geometry.Dim2;
 using Halfling.Cursors;
 using Halfling.Timing;
+using Halfling.Geometry.Dim3;
 using Halfling.Graphics;
 
 namespace TankyTank.Modes

@@ -1,4 +1,5 @@
 using System;
+using Halfling.Geometry.Dim2;
 using Halfling.Graphics;
 using Halfling.Gui;
 using Halfling.Serialization;

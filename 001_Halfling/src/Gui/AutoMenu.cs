@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Halfling.Serialization;
 using Halfling.TreeData;
 using System.Reflection;
+using Halfling.Graphics;
 
 namespace Halfling.Gui {
 	/// <summary>

@@ -1,5 +1,8 @@
 using Halfling.Geometry.Dim2;
 using Halfling.Graphics;
+using Halfling.Input;
+using Halfling.Timing;
+using Halfling.Serialization;
 
 namespace Halfling.Gui {
 	public class ColorDropper

@@ -1,4 +1,6 @@
 using System;
+using Halfling.Graphics;
+using Halfling.Geometry.Dim2;
 using Halfling.Serialization;
 using System.Collections.Generic;
 

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using Halfling;
 using Halfling.Audio;
 using Halfling.Graphics;
 using Halfling.Input;

@@ -1,5 +1,6 @@
 using System.Drawing;
 using Halfling.Graphics;
+using Halfling.Geometry.Dim2;
 using Halfling.Serialization;
 
 namespace Halfling.Gui

@@ -1,4 +1,11 @@
+using System.Drawing;
+using Halfling;
+using Halfling.Audio;
+using Halfling.Cursors;
 using Halfling.Graphics;
+using Halfling.Input;
+using Halfling.Timing;
+using Halfling.Geometry.Dim2;
 using Halfling.Serialization;
 
 namespace Halfling.Gui

@@ -1,6 +1,8 @@
+using System;
 using System.Drawing;
 using Halfling.Geometry.Dim2;
 using Halfling.Graphics;
+using Halfling.Audio;
 
 namespace Halfling.Gui
 {

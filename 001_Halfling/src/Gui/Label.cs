@@ -1,8 +1,10 @@
 using System;
 using System.Drawing;
+using Halfling.Cursors;
 using Halfling.Geometry.Dim2;
 using Halfling.Graphics;
 using Halfling.Graphics.Text;
+using Halfling.Input;
 using Halfling.Serialization;
 using Halfling.Timing;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using Halfling.Graphics;
 using Halfling.Interpolation;
 using Halfling.Timing;

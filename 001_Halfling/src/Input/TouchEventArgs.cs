@@ -1,4 +1,5 @@
 using System;
+using System.Xml.Serialization;
 
 namespace Halfling.Input {
     /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using Halfling.Collections;
 
 namespace Halfling.Serialization
 {

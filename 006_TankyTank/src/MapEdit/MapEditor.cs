@@ -13,6 +13,7 @@ using TankyTank.Game;
 using TankyTank.Game.Maps;
 using TankyTank.Game.Doodads;
 using TankyTank.Game.Roofs;
+using TankyTank.Gui;
 using TankyTank.Modes;
 using Terrain = Halfling.Game.Maps.Terrain;
 using Tile = Halfling.Game.Maps.Tile<Halfling.Game.Maps.Terrain.TypeKey, Halfling.Game.Maps.Terrain.UnambiguousType<TankyTank.Game.Maps.GeneralType>>;
