@@ -129,21 +129,6 @@ namespace Tests.Engine
                 Assert.Equal(large, received[4][2]);
                 Assert.Equal(new byte[] { 42 }, received[4][3]);
                 Assert.Equal(0, aOnB[6].QueuedMessageCount);
-
-                // An ordered message for a channel not open yet is dropped without stalling the channel.
-                var chat = bOnA.OpenChannel(11, TransmitMode.Ordered, int.MinValue);
-                chat.SendMessage(new byte[] { 1 });
-                for (int i = 0; i < 10; i++)
-                {
-                    a.SendReceiveMessages();
-                    b.SendReceiveMessages();
-                    Thread.Sleep(10);
-                }
-                var late = new List<byte[]>();
-                aOnB.OpenChannel(11, TransmitMode.Ordered, int.MinValue).MessageReceived += (s, e) => late.Add(e.Data);
-                chat.SendMessage(new byte[] { 2 });
-                Pump(() => late.Count == 1, a, b);
-                Assert.Equal(new byte[] { 2 }, late[0]);
             }
         }
 

@@ -452,7 +452,7 @@ namespace Halfling.Gui
         public IParent Parent { get; private set; }
 
         /// <summary>
-        /// The parent, to be set only by the parent itself when it adds or removes this control.
+        /// Not to be used.
         /// </summary>
         public IParent SettableParent
         {

@@ -528,7 +528,7 @@ namespace Halfling.Graphics
                 // The fallback uses settings that avoid the user's choices.
                 // AvailableFullscreenModes.First() throws if the list is empty. An exception in
                 // this block escapes the constructor with _created still true.
-                _windowed = true;
+                _windowed = false;
                 _newWindowed = _windowed;
                 _fullscreenMode = _window.AvailableFullscreenModes.First();
                 _newFullscreenMode = _fullscreenMode;
@@ -1097,7 +1097,7 @@ namespace Halfling.Graphics
             }
             catch
             {
-                _windowed = true;
+                _windowed = false;
                 _newWindowed = _windowed;
                 _fullscreenMode = _window.AvailableFullscreenModes.First();
                 _newFullscreenMode = _fullscreenMode;

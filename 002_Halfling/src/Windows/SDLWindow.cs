@@ -37,8 +37,9 @@ namespace Halfling.Windows
             IsContextCreated = true;
             _size = size;
             _resizable = resizable;
-            // Only video: sound goes through OpenAL, so a machine without SDL audio still starts.
-            if (Sdl.SDL_Init(Sdl.SDL_INIT_VIDEO) != 0)
+            // Audio starts here too, so this window is the only place SDL is set up for the whole
+            // process.
+            if (Sdl.SDL_Init(Sdl.SDL_INIT_VIDEO | Sdl.SDL_INIT_AUDIO) != 0)
                 throw new SDLException("SDL_Init");
             // Needs SDL started; the list is read once here and later calls reuse it.
             PopulateAvailableFullscreenModes();
@@ -59,7 +60,8 @@ namespace Halfling.Windows
         ///	</summary>
         public override void Close()
         {
-            // Ends SDL and frees the flag so a new window can be created.
+            // Ends every SDL subsystem, audio included, and frees the flag so a new window can be
+            // created.
             Sdl.SDL_Quit();
             IsContextCreated = false;
             _closed = true;

@@ -228,8 +228,10 @@ namespace Halfling.Network.Udp
             BinaryReader br = new BinaryReader(new MemoryStream(rm.Data));
             Int32 channelID = br.ReadInt32();
             Int32 messageID = br.ReadInt32();
-            // Kept even for a channel not open yet: delivery then drops it but still advances the
-            // sequence, so later messages do not wait for it.
+            if (!IsChannelOpen(channelID))
+            {
+                return;
+            }
             if (messageID < GetNextReadyOrderedMessage(channelID))
             {
                 return;

@@ -30,13 +30,13 @@ namespace Halfling.Serialization.Custom
     public void Serialize(Serializer s, XmlNode node, object obj, Type type, ProgressTracker progressTracker)
     {
       // Invariant culture keeps '.' as the decimal separator, e.g. 1.5 is written as "1.5" and
-      // never "1,5"; "R" keeps every digit, so a value reads back the same.
-      node.InnerXml = ((double)obj).ToString("R", CultureInfo.InvariantCulture.NumberFormat);
+      // never "1,5".
+      node.InnerXml = ((double)obj).ToString(CultureInfo.InvariantCulture.NumberFormat);
     }
 
     public void Serialize(Serializer s, INode node, object obj, Type type, ProgressTracker progressTracker)
     {
-      Field.Replace(node, ((double)obj).ToString("R", CultureInfo.InvariantCulture.NumberFormat));
+      Field.Replace(node, ((double)obj).ToString(CultureInfo.InvariantCulture.NumberFormat));
     }
 
     public bool CanDeserialize(Serializer s, Type type)

@@ -1078,25 +1078,19 @@ namespace TankyTank.Game.Maps
 
         /// <summary>
         /// The delegate captures the layer index, so each sprite draws its own layer's shadow first
-        /// and then its own tiles. Tiles are made at depth 0, so both are moved to the layer's depth;
-        /// otherwise they would hide every sprite drawn later.
+        /// and then its own tiles.
         /// </summary>
         private void addLayerSprites(SpriteRenderer sr, int layer, DepthLevel dl)
         {
             sr.Add(
                 delegate(Display dis)
                 {
-                    using (app.Display.PushState())
+                    if (app.Settings.TerrainShadows)
                     {
-                        app.Display.State.WorldTransform = Halfling.Geometry.Dim3.Matrix.Translation(new Halfling.Geometry.Dim3.Vector(0, 0, dl.ToRenderable())) * app.Display.State.WorldTransform;
-
-                        if (app.Settings.TerrainShadows)
-                        {
-                            drawShadowLayer(app.Display, frameDrawInfo, layer);
-                        }
-
-                        layers[layer].Draw(app.Display, frameDrawInfo);
+                        drawShadowLayer(app.Display, frameDrawInfo, layer);
                     }
+
+                    layers[layer].Draw(app.Display, frameDrawInfo);
                 },
                 dl);
         }
