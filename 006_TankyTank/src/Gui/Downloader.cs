@@ -20,7 +20,8 @@ namespace TankyTank.Gui
 		WebClient client;
 		string file;
 
-		// Written by the download's events, which may run on another thread; shown by Update.
+		// Written by the download's events, which may run on another thread; shown by Input, once a
+		// frame, as the menus get no updates (the app's update interval is negative).
 		volatile int percent;
 		volatile bool done;
 		volatile string error;
@@ -67,8 +68,10 @@ namespace TankyTank.Gui
 			client.DownloadFileAsync(new Uri(url), file);
 		}
 
-		protected override void Update(Controller con, StateMethodInvoker updateParent)
+		protected override void Input(Controller con, StateMethodInvoker inputParent)
 		{
+			base.Input(con, inputParent);
+
 			if (error != null)
 			{
 				status.Text = string.Format(errorFormat, error);
