@@ -264,7 +264,7 @@ namespace TankyTank
 
 									while((line = reader.ReadLine()) != null)
 									{
-										string[] lineSplit = line.Split(':');
+										string[] lineSplit = line.Split(new[] { ':' }, 2);
 										string os = lineSplit[0].Trim();
 
 										if(string.Equals(os, OSDetector.CurrentOS.ToString(), StringComparison.OrdinalIgnoreCase))
