@@ -17,6 +17,9 @@ using Halfling.Timing;
 using Halfling.TreeData;
 using Halfling.Windows;
 using TankyTank;
+using TankyTank.AI;
+using TankyTank.Game;
+using TankyTank.Game.Maps;
 using TankyTank.Gui;
 using Xunit;
 using Path = System.IO.Path;
@@ -116,22 +119,24 @@ namespace Tests.Game
         }
 
         /// <summary>
-        /// Builds the menu screens from the shipped GUI data on an 800x600 display (the screens'
-        /// own scale, so screen and gui coordinates agree).
+        /// Runs a test on the menu screens' app: the shipped GUI data on an 800x600 display (the
+        /// screens' own scale, so screen and gui coordinates agree), with the bots and rules the
+        /// host dialog lists.
         /// </summary>
-        [Fact]
-        public void MenuScreensBuildFromTheGuiDataAndDialogsAnswerTheirCaller()
+        static void WithMenus(Action<App, TreeFile, TestMouse> test)
         {
             DeviceFactory factory = DeviceFactory.CurrentPlatform;
             Window window = factory.CreateWindow("Menus test", new Point(0, 0), new Size(800, 600), false, false, null);
             try
             {
                 using (Display dis = factory.CreateDisplay(window, true, new DisplayMode(800, 600, 32), false, AntialiasMode.None, 0))
+                using (Squawker squawker = factory.CreateSquawker(window))
                 {
                     var s = new Serializer();
                     s.RegisterCustomDeserializer(FontRenderer.CreateDeserializer(dis, true));
                     var textures = new TextureFactory(dis);
                     s.RegisterCustomDeserializer((ITreeDeserializer)textures);
+                    s.RegisterCustomDeserializer((IGenericDeserializer)new SoundFactory(squawker));
                     var gf = new GuiFactory(dis);
                     s.RegisterCustomSerializer((IGenericSerializer)gf);
                     s.RegisterCustomDeserializer((IGenericDeserializer)gf);
@@ -147,47 +152,90 @@ namespace Tests.Game
                     Set(app, typeof(GenericApp), "Display", dis);
                     Set(app, typeof(GenericApp), "Controller", con);
                     Set(app, typeof(App), "Settings", s.TreeDeserialize<Settings>(new TreeFile()));
-
-                    // Each constructor looks up every tag its screen uses and throws on a missing one.
-                    new MainMenu(app, gui.FindAtPath("MainMenu"));
-                    new MenuBar(app, gui.FindAtPath("MenuBar"), null, null);
-                    new ExitScreen(app, gui.FindAtPath("ExitScreen"));
-                    new OptionsDialog(app, gui.FindAtPath("Options"));
-                    new CreditsDialog(app, gui.FindAtPath("Credits"));
-                    new ScenarioDialog(app, gui.FindAtPath("Scenarios"));
-                    new QuickmatchSettingsDialog(app, gui.FindAtPath("QuickmatchSettings"));
-                    new Downloader(app, gui.FindAtPath("Downloader"));
-                    foreach (string name in new[] { "NewVersionMessage", "QuickmatchMapError", "QuickmatchAIError" })
-                        new MessageDialog(app, gui.FindAtPath(name), null);
-                    foreach (string name in new[] { "UnsavedMapChanges", "ConfirmOverwrite", "NewVersionDialog" })
-                        new YesNoDialog(app, gui.FindAtPath(name), null);
-
-                    // Yes closes the dialog first, then answers; the screen beneath is on top again
-                    // when the callback runs.
-                    var below = new State();
-                    var dialog = new YesNoDialog(app, gui.FindAtPath("ConfirmDelete"), null);
-                    var answers = new List<bool>();
-                    dialog.Callback = yes => { answers.Add(yes); Assert.Same(below, con.PeekState()); };
-                    con.PushState(below);
-                    con.PushState(dialog);
-
-                    // The yes button sits at (200, 190) + (45, 165) in the shipped layout.
-                    Point yesButton = new Point(300, 370);
-                    foreach (bool down in new[] { false, false, true, false })
-                    {
-                        mouse.WasDown = mouse.Down;
-                        mouse.Down = down;
-                        mouse.Location = yesButton;
-                        dialog.Input(dis, mouse, con.Keyboard, con.Clock, null, null);
-                    }
-                    Assert.Equal(new[] { true }, answers);
-                    Assert.Equal(1, con.StateCount);
+                    var assets = Blank<Assets>();
+                    assets.Bots = BotLoader.GetBotDefs(s, new AbsolutePath(Constants.BotFileFolder));
+                    UnambiguousShadowType.CreateShadowTexture(dis);
+                    assets.Rules = s.TreeDeserialize<RulesContents>(new TreeFile(Constants.RulesFile));
+                    Set(app, typeof(App), "Assets", assets);
+                    test(app, gui, mouse);
                 }
             }
             finally
             {
                 window.Close();
             }
+        }
+
+        /// <summary>
+        /// A left click at a point in screen coordinates, frame by frame as the controller hands
+        /// input to the screen.
+        /// </summary>
+        static void Click(GuiMaster screen, App app, TestMouse mouse, Point at)
+        {
+            foreach (bool down in new[] { false, false, true, false })
+            {
+                mouse.WasDown = mouse.Down;
+                mouse.Down = down;
+                mouse.Location = at;
+                screen.Input(app.Display, mouse, app.Controller.Keyboard, app.Controller.Clock, null, null);
+            }
+        }
+
+        [Fact]
+        public void MenuScreensBuildFromTheGuiDataAndDialogsAnswerTheirCaller()
+        {
+            WithMenus((app, gui, mouse) =>
+            {
+                // Each constructor looks up every tag its screen uses and throws on a missing one.
+                new MainMenu(app, gui.FindAtPath("MainMenu"));
+                new MenuBar(app, gui.FindAtPath("MenuBar"), null, null);
+                new ExitScreen(app, gui.FindAtPath("ExitScreen"));
+                new OptionsDialog(app, gui.FindAtPath("Options"));
+                new CreditsDialog(app, gui.FindAtPath("Credits"));
+                new ScenarioDialog(app, gui.FindAtPath("Scenarios"));
+                new QuickmatchSettingsDialog(app, gui.FindAtPath("QuickmatchSettings"));
+                new Downloader(app, gui.FindAtPath("Downloader"));
+                foreach (string name in new[] { "NewVersionMessage", "QuickmatchMapError", "QuickmatchAIError" })
+                    new MessageDialog(app, gui.FindAtPath(name), null);
+                foreach (string name in new[] { "UnsavedMapChanges", "ConfirmOverwrite", "NewVersionDialog" })
+                    new YesNoDialog(app, gui.FindAtPath(name), null);
+
+                // Yes closes the dialog first, then answers; the screen beneath is on top again
+                // when the callback runs.
+                Controller con = app.Controller;
+                var below = new State();
+                var dialog = new YesNoDialog(app, gui.FindAtPath("ConfirmDelete"), null);
+                var answers = new List<bool>();
+                dialog.Callback = yes => { answers.Add(yes); Assert.Same(below, con.PeekState()); };
+                con.PushState(below);
+                con.PushState(dialog);
+
+                // The yes button sits at (200, 190) + (45, 165) in the shipped layout.
+                Click(dialog, app, mouse, new Point(300, 370));
+                Assert.Equal(new[] { true }, answers);
+                Assert.Equal(1, con.StateCount);
+            });
+        }
+
+        [Fact]
+        public void HostDialogRemovesBotsOneByOne()
+        {
+            WithMenus((app, gui, mouse) =>
+            {
+                var host = new HostDialog(app, gui.FindAtPath("Host"));
+                var bots = (Box)host.GetTaggedGui("bots");
+
+                // The AI Players tab, Add Bot twice, then the first row's Remove twice: the second
+                // row moves up into the first row's place.
+                Click(host, app, mouse, new Point(685, 73));
+                Click(host, app, mouse, new Point(473, 108));
+                Click(host, app, mouse, new Point(473, 108));
+                Assert.Equal(2, bots.Count);
+                Click(host, app, mouse, new Point(714, 145));
+                Assert.Equal(1, bots.Count);
+                Click(host, app, mouse, new Point(714, 145));
+                Assert.Equal(0, bots.Count);
+            });
         }
     }
 }
