@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
 using System.Runtime.Serialization;
 using Halfling;
 using Halfling.Application;
@@ -12,6 +13,7 @@ using Halfling.Graphics;
 using Halfling.Graphics.Text;
 using Halfling.Gui;
 using Halfling.Input;
+using Halfling.Random;
 using Halfling.Serialization;
 using Halfling.Timing;
 using Halfling.TreeData;
@@ -152,6 +154,9 @@ namespace Tests.Game
                     Set(app, typeof(GenericApp), "Display", dis);
                     Set(app, typeof(GenericApp), "Controller", con);
                     Set(app, typeof(App), "Settings", s.TreeDeserialize<Settings>(new TreeFile()));
+                    Set(app, typeof(GenericApp), "Clock", con.Clock);
+                    Set(app, typeof(App), "Rand", new CurranRand(1));
+                    typeof(App).GetMethod("CreateGuiRenderers", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(app, null);
                     var assets = Blank<Assets>();
                     assets.Bots = BotLoader.GetBotDefs(s, new AbsolutePath(Constants.BotFileFolder));
                     UnambiguousShadowType.CreateShadowTexture(dis);
@@ -187,18 +192,28 @@ namespace Tests.Game
             WithMenus((app, gui, mouse) =>
             {
                 // Each constructor looks up every tag its screen uses and throws on a missing one.
-                new MainMenu(app, gui.FindAtPath("MainMenu"));
-                new MenuBar(app, gui.FindAtPath("MenuBar"), null, null);
-                new ExitScreen(app, gui.FindAtPath("ExitScreen"));
-                new OptionsDialog(app, gui.FindAtPath("Options"));
-                new CreditsDialog(app, gui.FindAtPath("Credits"));
-                new ScenarioDialog(app, gui.FindAtPath("Scenarios"));
-                new QuickmatchSettingsDialog(app, gui.FindAtPath("QuickmatchSettings"));
-                new Downloader(app, gui.FindAtPath("Downloader"));
+                var screens = new List<GuiMaster>
+                {
+                    new MainMenu(app, gui.FindAtPath("MainMenu")),
+                    new MenuBar(app, gui.FindAtPath("MenuBar"), null, null),
+                    new ExitScreen(app, gui.FindAtPath("ExitScreen")),
+                    new OptionsDialog(app, gui.FindAtPath("Options")),
+                    new CreditsDialog(app, gui.FindAtPath("Credits")),
+                    new ScenarioDialog(app, gui.FindAtPath("Scenarios")),
+                    new QuickmatchSettingsDialog(app, gui.FindAtPath("QuickmatchSettings")),
+                    new Downloader(app, gui.FindAtPath("Downloader")),
+                    new HostDialog(app, gui.FindAtPath("Host")),
+                };
                 foreach (string name in new[] { "NewVersionMessage", "QuickmatchMapError", "QuickmatchAIError" })
-                    new MessageDialog(app, gui.FindAtPath(name), null);
+                    screens.Add(new MessageDialog(app, gui.FindAtPath(name), null));
                 foreach (string name in new[] { "UnsavedMapChanges", "ConfirmOverwrite", "NewVersionDialog" })
-                    new YesNoDialog(app, gui.FindAtPath(name), null);
+                    screens.Add(new YesNoDialog(app, gui.FindAtPath(name), null));
+                // The game's renderers draw every tile of a look and throw on one the data leaves
+                // without a sprite.
+                app.Display.BeginFrame();
+                foreach (GuiMaster screen in screens)
+                    screen.Draw(app.Display, app.Controller.Clock);
+                app.Display.EndFrame();
 
                 // Yes closes the dialog first, then answers; the screen beneath is on top again
                 // when the callback runs.

@@ -76,9 +76,8 @@ namespace Halfling.Gui
         public virtual void DrawSprite(Display dis, ISprite sprite, Vector scale, 
                                                 IntRect pos, IGui gui, int tileID)
         {
-            // An empty sprite slot (a setting left unset) draws nothing, as in the plain renderer.
             if (sprite == null)
-                return;
+                throw new ArgumentNullException("sprite");
             if (gui == null)
                 throw new ArgumentNullException("gui");
             
