@@ -253,14 +253,15 @@ namespace TankyTank.Scenarios
 			{
 				if(tank != game.UserTank)
 				{
-					// The kill messages repeat from the first once all were shown.
-					showKillMessage(userKillMessages[userKills % userKillMessages.Length]);
+					// userKillMessages must have an entry for every enemy killed in the final
+					// phase, or indexing throws.
+					showKillMessage(userKillMessages[userKills]);
 					userKills++;
 				}
 				else
 				{
 					if(instructorKills >= 0)
-						showKillMessage(instructorKillMessages[instructorKills % instructorKillMessages.Length]);
+						showKillMessage(instructorKillMessages[instructorKills]);
 					
 					instructorKills++;
 				}

@@ -19,7 +19,6 @@ namespace TankyTank.Scenarios
         private readonly string instructorPlayerName;
         private int userTankID;
         private bool finalPhase;
-        private int instructorPlayer;
 
 
         public TutorialServer(TreeFile file, Serializer ser)
@@ -180,7 +179,6 @@ namespace TankyTank.Scenarios
             game.SetPlayerScore(tank.Player, 0);
             
             int player = game.Rand.Int32();
-            instructorPlayer = player;
             int disabledTank = 4;
             Color instructorColor = Color.Red;
             game.CreateNewPlayer(player, game.Owner, instructorPlayerName, instructorColor, 0, true, disabledTank);
@@ -202,15 +200,6 @@ namespace TankyTank.Scenarios
 
             game.DamageTank(userTankID, dmg, 0,
                             0, 0, Vector.Zero);
-        }
-
-
-        protected override TankPos getNewTankPos(int player, int team, int tankType)
-        {
-            // The learner respawns at its own spawn point, away from the instructor's.
-            if (player == instructorPlayer)
-                return base.getNewTankPos(player, team, tankType);
-            return findSpawnLoc(1);
         }
 
 
