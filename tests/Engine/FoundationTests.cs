@@ -6,6 +6,7 @@ using Halfling;
 using Halfling.Collections;
 using Halfling.Ini;
 using Halfling.PortableHashing;
+using Halfling.Threading;
 using Halfling.Weak;
 using Xunit;
 
@@ -89,6 +90,20 @@ namespace Tests.Engine
 
             Assert.True(typeof(Bag<int>).IsSubclassOfRawGeneric(typeof(CollectionBase<>)));
             Assert.False(typeof(List<int>).IsSubclassOfRawGeneric(typeof(CollectionBase<>)));
+        }
+
+        [Fact]
+        public void TaskQueueRunsEveryTaskAndEveryThreadEndsAfterAbort()
+        {
+            var queue = new ThreadedTaskQueue(3);
+            int done = 0;
+            for (int i = 0; i < 20; i++)
+                queue.Enqueue(data => System.Threading.Interlocked.Increment(ref done));
+            queue.WaitUntilEmpty();
+            Assert.Equal(20, done);
+
+            queue.Abort();
+            Assert.True(System.Threading.Tasks.Task.Run(() => queue.WaitUntilFinished()).Wait(5000), "a thread still waits");
         }
 
         [Fact]

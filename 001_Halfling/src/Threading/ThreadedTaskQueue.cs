@@ -210,6 +210,9 @@ namespace Halfling.Threading
                 }
                 else if (_abort || returnWhenEmpty)
                 {
+                    // Abort's signals, set in a row, release only one waiting thread; each
+                    // thread that leaves passes the signal on to the next.
+                    _internalThreadWait.Set();
                     break;
                 }
                 else
