@@ -361,7 +361,7 @@ namespace TankyTank.Modes
 			{
 				// A carrier standing on several overlapping enemy return points is added to delete
 				// more than once, and each overlap scores again and respawns another flag.
-				foreach (IDoodad doodad in game.Doodads.FindIntersectsWith(tank.Location))
+				foreach (IDoodad doodad in new List<IDoodad>(game.Doodads.FindIntersectsWith(tank.Location)))
 				{
 					if (game.Rules.Doodads.KeyOf(doodad.Rules) == returnKey)
 					{
