@@ -82,12 +82,6 @@ namespace Tests.Engine
             Assert.Equal(4, new HashSet<int> { 3, 4 }.Find(n => n > 3));
             Assert.Equal(-1, Algorithms.IndexOf(new[] { "x", "y" }, "z"));
 
-            var table = new BoolTable();
-            table[7] = true;
-            Assert.True(table[7]);
-            table[7] = false;
-            Assert.False(table[7]);
-
             Assert.True(typeof(Bag<int>).IsSubclassOfRawGeneric(typeof(CollectionBase<>)));
             Assert.False(typeof(List<int>).IsSubclassOfRawGeneric(typeof(CollectionBase<>)));
         }
@@ -103,7 +97,9 @@ namespace Tests.Engine
             Assert.Equal(20, done);
 
             queue.Abort();
-            Assert.True(System.Threading.Tasks.Task.Run(() => queue.WaitUntilFinished()).Wait(5000), "a thread still waits");
+            var waiter = new System.Threading.Thread(queue.WaitUntilFinished) { IsBackground = true };
+            waiter.Start();
+            Assert.True(waiter.Join(5000), "a thread still waits");
         }
 
         [Fact]

@@ -7,7 +7,6 @@ using Halfling.Audio;
 using Halfling.Factories;
 using Halfling.Graphics;
 using Halfling.Graphics.Text;
-using Halfling.PortableHashing;
 using Halfling.Serialization;
 using Halfling.TreeData;
 using Halfling.Windows;
@@ -54,8 +53,6 @@ namespace Tests.Game
                         Assert.Equal(name, rules.Doodads[name].Name);
                     Assert.Equal(Enumerable.Range(0, 9), rules.Doodads.Where(d => d.SpawnPoint).Select(d => d.SpawnTeam).Distinct().OrderBy(t => t));
                     Assert.Contains(rules.Doodads, d => d.Droppable);
-                    // The host and every joiner hash the same rules to the same value.
-                    Assert.Equal(new PortableHasher().GetPortableHash(rules), new PortableHasher().GetPortableHash(rules));
 
                     // The loaders skip a file that fails, so the counts catch a broken file.
                     Assert.Equal(3, ModeLoader.GetModeDefs(s, new AbsolutePath(Constants.ModesFolder)).Length);

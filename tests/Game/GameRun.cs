@@ -4,7 +4,11 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.Serialization;
 using Halfling;
+using Halfling.Application;
+using Halfling.Application.Bases;
 using Halfling.TreeData;
 using Halfling.Windows;
 using TankyTank;
@@ -69,6 +73,27 @@ namespace Tests.Game
                 new AbsolutePath(Constants.MapFileFolder, Assets.Modes[index].MapsPath, map + "." + Constants.MapFileExtension),
                 teams, index, node, botTeams.Select(t => new Starter.HostBotInfo(0, -1, t)));
             return (Runner)Controller.PeekState();
+        }
+
+        /// <summary>
+        /// A second game in this process, for a peer on loopback. SDL gives a process one window,
+        /// so the peer shares this game's window, devices and loaded data (copied over, as App has
+        /// no other way to be made), with a port, settings and controller of its own; its
+        /// controller is not run, so the test sends and receives the peer's messages.
+        /// </summary>
+        public App Peer(string playerName)
+        {
+            var peer = (App)FormatterServices.GetUninitializedObject(typeof(App));
+            foreach (Type type in new[] { typeof(GenericApp), typeof(GenericAppWithSettings), typeof(App) })
+                foreach (PropertyInfo p in type.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
+                    if (p.GetSetMethod(true) != null)
+                        p.SetValue(peer, p.GetValue(this, null), null);
+            var settings = new TreeFile();
+            settings.LocalChildren.Add("PlayerName = \"" + playerName + "\";");
+            typeof(App).GetProperty("Settings").SetValue(peer, Serializer.TreeDeserialize<Settings>(settings), null);
+            typeof(App).GetProperty("Port").SetValue(peer, FreeUdpPort(), null);
+            typeof(GenericApp).GetProperty("Controller").SetValue(peer, new Controller(display: Display, mouse: Mouse, keyboard: Keyboard, clock: Clock), null);
+            return peer;
         }
 
         protected override Halfling.Audio.Squawker CreateSquawker()

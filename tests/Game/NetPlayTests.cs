@@ -1,8 +1,15 @@
+using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Threading;
+using Halfling;
 using Halfling.Network;
 using Halfling.Network.Udp;
+using Halfling.TreeData;
+using TankyTank;
+using TankyTank.Game;
+using TankyTank.Game.Players;
 using Xunit;
 
 namespace Tests.Game
@@ -10,8 +17,45 @@ namespace Tests.Game
     /// <summary>
     /// Rules found by playing the multiplayer jobs over loopback.
     /// </summary>
+    [Collection("SDL window")]
     public class NetPlayTests
     {
+        static bool Sees(Runner game, string player)
+        {
+            return game.Client.Players.Cast<Player>().Any(p => p.Name == player);
+        }
+
+        [Fact]
+        public void GameHostedOverUdpIsJoinedAtItsAddress()
+        {
+            Runner host = null;
+            App peer = null;
+            bool started = false;
+            GameRun.Play(
+                app =>
+                {
+                    // Hosted as the host dialog hosts from a lobby, whose channels lead here to an
+                    // in-process stand-in for the lobby server.
+                    int mode = Array.FindIndex(app.Assets.Modes, m => m.ShortName == "DM");
+                    Starter.HostMultiplayer(app, app.SetDCEndState, new AbsolutePath(Constants.MapFileFolder, "Regular", "Arena.map"),
+                        "Test Game", 0, mode, new TreeFile(), null, new Messenger().ConnectTo(new Messenger()), TransmitMode.Garaunteed);
+                    host = (Runner)app.Controller.PeekState();
+
+                    // Joined as Connect To joins, by address.
+                    peer = app.Peer("Joiner");
+                    var joiner = new Joiner(peer, peer.SetDCEndState);
+                    joiner.GameStarted += (s, e) => started = true;
+                    joiner.StartJoin("127.0.0.1:" + app.Port);
+                    return true;
+                },
+                app =>
+                {
+                    peer.GetNetworkMessenger().SendReceiveMessages();
+                    return started && Sees(host, "Joiner");
+                },
+                app => Sees((Runner)peer.Controller.PeekState(), app.Settings.PlayerName));
+        }
+
         [Fact]
         public void LobbyRenameMessageCarriesTheOldNameThenTheNew()
         {
