@@ -20,8 +20,8 @@ namespace Tests.Game
     /// <summary>
     /// The game itself, started as App.Main starts it but in debug mode (errors reach the test
     /// instead of an error box), on a free UDP port, with a settings file of its own and no sound
-    /// device (the engine's dummy mixer stands in, as on a machine without one: a process can't
-    /// open OpenAL's device again while sounds of its last opening await finalizing). Once the
+    /// device (the engine's dummy mixer stands in, as on a machine without one: sounds of an
+    /// earlier OpenAL device in this process, finalized later, would free this game's). Once the
     /// main menu is up, each step runs at the start of a frame's input, again every frame until
     /// it returns true; the game exits after the last step. Steps not done in a minute fail.
     /// </summary>

@@ -53,7 +53,17 @@ namespace Tests.Game
                     peer.GetNetworkMessenger().SendReceiveMessages();
                     return started && Sees(host, "Joiner");
                 },
-                app => Sees((Runner)peer.Controller.PeekState(), app.Settings.PlayerName));
+                app =>
+                {
+                    var joined = (Runner)peer.Controller.PeekState();
+                    if (!Sees(joined, app.Settings.PlayerName))
+                        return false;
+                    // The peer's game shares the host's screens, which disposing it would take
+                    // apart, so only its port is closed.
+                    GC.SuppressFinalize(joined.Client);
+                    peer.GetNetworkMessenger().Dispose();
+                    return true;
+                });
         }
 
         [Fact]

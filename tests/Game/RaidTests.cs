@@ -38,8 +38,10 @@ namespace Tests.Game
                 app => (game = Start(app)) != null,
                 app =>
                 {
-                    // A bot on the player's team does the raiding.
-                    ((IServerGame)game.Server).SpawnAIPlayer(BotLoader.MakeBot(game.Server, app.Assets.Bots[0], app.Serializer), "Raider", Color.Red, 1, -1);
+                    // A bot on the player's team does the raiding, in the heavy tank to outlast the
+                    // guards' fire.
+                    int heavy = Array.FindIndex(app.Rules.Tanks, t => t.Name == "Heavy");
+                    ((IServerGame)game.Server).SpawnAIPlayer(BotLoader.MakeBot(game.Server, app.Assets.Bots[0], app.Serializer), "Raider", Color.Red, 1, heavy);
                     raider = ModesTests.Tanks(game).Single(t => t.Team == 1);
                     return true;
                 },
