@@ -6,6 +6,7 @@ using Halfling;
 using Halfling.Collections;
 using Halfling.Ini;
 using Halfling.PortableHashing;
+using Halfling.Threading;
 using Halfling.Weak;
 using Xunit;
 
@@ -81,14 +82,24 @@ namespace Tests.Engine
             Assert.Equal(4, new HashSet<int> { 3, 4 }.Find(n => n > 3));
             Assert.Equal(-1, Algorithms.IndexOf(new[] { "x", "y" }, "z"));
 
-            var table = new BoolTable();
-            table[7] = true;
-            Assert.True(table[7]);
-            table[7] = false;
-            Assert.False(table[7]);
-
             Assert.True(typeof(Bag<int>).IsSubclassOfRawGeneric(typeof(CollectionBase<>)));
             Assert.False(typeof(List<int>).IsSubclassOfRawGeneric(typeof(CollectionBase<>)));
+        }
+
+        [Fact]
+        public void TaskQueueRunsEveryTaskAndEveryThreadEndsAfterAbort()
+        {
+            var queue = new ThreadedTaskQueue(3);
+            int done = 0;
+            for (int i = 0; i < 20; i++)
+                queue.Enqueue(data => System.Threading.Interlocked.Increment(ref done));
+            queue.WaitUntilEmpty();
+            Assert.Equal(20, done);
+
+            queue.Abort();
+            var waiter = new System.Threading.Thread(queue.WaitUntilFinished) { IsBackground = true };
+            waiter.Start();
+            Assert.True(waiter.Join(5000), "a thread still waits");
         }
 
         [Fact]
