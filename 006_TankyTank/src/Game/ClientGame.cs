@@ -1093,11 +1093,10 @@ namespace TankyTank.Game
 			// prepend the timer if we're in timed mode
 			if (Mode.TimeLimit.HasValue)
 			{
-				// This is the time remaining. The seconds are not zero-padded, so 3:05 shows as
-				// "3:5".
+				// This is the time remaining, e.g. 3:05.
 				Time elapsed = Time.FromMinutes((double)Mode.TimeLimit.Value) - ElapsedTime;
 
-				text = ((int) elapsed.Minutes) + ":" + (int)((double)elapsed % 60) + "\n" + text;
+				text = ((int) elapsed.Minutes) + ":" + ((int)((double)elapsed % 60)).ToString("00") + "\n" + text;
 			}
 
 			scoreText.Text = text;
