@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.Serialization;
 
@@ -35,9 +36,9 @@ namespace Halfling.Auto
                 throw new ArgumentException("The specified objects must be of the same type.");
 
             Type type = source.GetType();
-            // Private fields declared in base classes are not returned by this call, so they are
-            // never copied.
-            FieldInfo[] fieldInfos = type.GetFields(
+            // Fields are gathered from every class in the hierarchy, so private fields declared in
+            // base classes are copied too.
+            FieldInfo[] fieldInfos = GetAllFields(type,
                 BindingFlags.Public |
                 BindingFlags.NonPublic |
                 BindingFlags.Instance);
@@ -127,6 +128,14 @@ namespace Halfling.Auto
                     propertyInfo.SetValue(dest, propertyInfo.GetValue(source, null), null);
                 }
             }
+        }
+
+        private static FieldInfo[] GetAllFields(Type type, BindingFlags flags)
+        {
+            List<FieldInfo> fields = new List<FieldInfo>();
+            for (Type t = type; t != null; t = t.BaseType)
+                fields.AddRange(t.GetFields(flags | BindingFlags.DeclaredOnly));
+            return fields.ToArray();
         }
     }
 
