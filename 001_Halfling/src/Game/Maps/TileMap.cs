@@ -881,6 +881,10 @@ namespace Halfling.Game.Maps
                     Rect bottomF = new Rect(curF.X, bottom.Y * TileSize.Y, curF.Width, bottom.Height * TileSize.Y);
                     FindWithin(pos, bottom, bottomF, found, contains, intersects);
                 }
+                else
+                {
+                    found.Add(this[cur.X, cur.Y]);
+                }
             }
         }
 
