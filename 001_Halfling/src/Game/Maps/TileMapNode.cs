@@ -424,10 +424,10 @@ namespace Halfling.Game.Maps
                     TileDrawInfo? oldDrawInfo = oldType.MakeDrawInfo(pos);
                     TileDrawInfo? newDrawInfo = newType.MakeDrawInfo(pos);
 
-                    // The indices stay in place only when the texture is the same and both tiles
-                    // are visible. Any other case moves the tile between batches or in or out of
+                    // The indices stay in place only when the texture and mode are the same and both
+                    // tiles are visible. Any other case moves the tile between batches or in or out of
                     // visibility.
-                    if (oldType.Texture != newType.Texture || !oldDrawInfo.HasValue || !newDrawInfo.HasValue)
+                    if (oldType.Texture != newType.Texture || oldType.TextureMode != newType.TextureMode || !oldDrawInfo.HasValue || !newDrawInfo.HasValue)
                     {
                         // The textures are not the same, so we need to replace the old tile with the new one
                         BatchKey oldKey = new BatchKey(oldType.Texture, oldType.TextureMode);
@@ -479,8 +479,8 @@ namespace Halfling.Game.Maps
                         Texture texture = tileSet[tile.Type].Texture;
                         TextureMode tMode = tileSet[tile.Type].TextureMode;
                         BatchKey key = new BatchKey(texture, tMode);
-                        // Uses the old type's key; since the texture matches, only the mode could
-                        // differ, and the slot comes from the old key's range.
+                        // Uses the old type's key; texture and mode both match, so the slot comes
+                        // from the shared key's range.
                         int index = _drawIndices[key].Low + GetBatchIndexOffset(tIndex, tileSet);
                         replace(index, newDrawInfo.Value);
                         _tiles[tIndex] = new NodeTile<TKey>(pos, type, true);
