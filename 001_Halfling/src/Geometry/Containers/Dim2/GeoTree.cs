@@ -202,24 +202,26 @@ namespace Halfling.Geometry.Containers.Dim2
 			/// <returns>True if the object was successfully removed, otherwise; false.</returns>
 			public bool RemoveObject(TObj obj)
 			{
-				// Local geos are checked first, then the children in order, and the search stops
-				// at the first node that reports a removal.
-				bool ret = _localGeos.RemoveObject(obj);
-				if (!ret)
+				// Local geos are checked first, then both children, since geos tied to the object
+				// may sit in several nodes.
+				int localBefore = _localGeos.Count;
+				bool ret = false;
+				while (_localGeos.RemoveObject(obj))
+					ret = true;
+				int removedCount = localBefore - _localGeos.Count;
+				if (_isSplit)
 				{
-					if (_isSplit)
-					{
-						ret = _leftOrTopNode.RemoveObject(obj);
-						if (!ret)
-							ret = _rightOrBottomNode.RemoveObject(obj);
-					}
+					int childBefore = _leftOrTopNode._totalCount + _rightOrBottomNode._totalCount;
+					if (_leftOrTopNode.RemoveObject(obj))
+						ret = true;
+					if (_rightOrBottomNode.RemoveObject(obj))
+						ret = true;
+					removedCount += childBefore - (_leftOrTopNode._totalCount + _rightOrBottomNode._totalCount);
 				}
 				if (ret)
 				{
-					// Decrements by one even though a single call may drop several geos tied to
-					// the object; the count is only right while RemoveObject removes one geo per
-					// call.
-					_totalCount--;
+					// Lowered by the number of geos actually dropped here and in the children.
+					_totalCount -= removedCount;
 					DoPostRemoval();
 				}
 				return ret;
