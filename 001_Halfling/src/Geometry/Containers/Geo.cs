@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Halfling.Serialization;
 
 namespace Halfling.Geometry.Containers
@@ -29,16 +30,15 @@ namespace Halfling.Geometry.Containers
 
         public bool Equals(Geo<TObj, TPos> obj)
         {
-            // Object must be non-null, or this throws NullReferenceException; a default Geo with a
-            // reference-type TObj fails here.
-            return (Object.Equals(obj.Object) && (Position.Equals(obj.Position)));
+            // Null fields compare equal to each other, so a default Geo with a reference-type TObj is handled.
+            return (EqualityComparer<TObj>.Default.Equals(Object, obj.Object) && (EqualityComparer<TPos>.Default.Equals(Position, obj.Position)));
         }
 
         public override int GetHashCode()
         {
             // XOR is symmetric, so swapping hash values between the two fields gives the same
             // code, and equal fields cancel to 0.
-            return (Object.GetHashCode() ^ Position.GetHashCode());
+            return (EqualityComparer<TObj>.Default.GetHashCode(Object) ^ EqualityComparer<TPos>.Default.GetHashCode(Position));
         }
 
         public static bool operator ==(Geo<TObj, TPos> bspObj1, Geo<TObj, TPos> bspObj2)
