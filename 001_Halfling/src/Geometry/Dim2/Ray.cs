@@ -147,7 +147,8 @@ namespace Halfling.Geometry.Dim2
 
 		public bool Contains(Ray ray)
 		{
-			return Contains(ray.Point1) && Contains(ray.Point2);
+			return Contains(ray.Point1) && Contains(ray.Point2)
+				&& (Point2.X - Point1.X) * (ray.Point2.X - ray.Point1.X) + (Point2.Y - Point1.Y) * (ray.Point2.Y - ray.Point1.Y) >= 0;
 		}
 
 		public bool IntersectsWith(IShape s)
