@@ -783,6 +783,8 @@ namespace Halfling.Graphics.Text
 
             // How far into the verticies array are we? (not really needed...)
             int vi = 0;
+            // Index into Text of the character being placed; newlines have no quad but keep a slot.
+            int ti = 0;
 
             // Draw each line seperately:
             foreach (Line l in lines)
@@ -845,7 +847,12 @@ namespace Halfling.Graphics.Text
                         }
 
                         // Character slots are offset by one because slot 0 is the start anchor.
-                        _charPos[vi + 1] = charPos;
+                        while (Text[ti] == '\n')
+                        {
+                            ti++;
+                        }
+                        _charPos[ti + 1] = charPos;
+                        ti++;
                         vi++;
 
                         // Calculate the bounding rect:
