@@ -194,7 +194,7 @@ namespace Halfling.Gui {
 				_taggedGuis.Add ( tag, info );
 				if ( gui is Control ) {
 					Control ctrl = (Control) gui;
-					if ( ctrl.Name != null ) {
+					if ( ctrl.Name == null ) {
 						ctrl.Name = tag;
 					}
 				}
@@ -203,7 +203,7 @@ namespace Halfling.Gui {
 			// set the name of the deserialized gui to the tree element name.
 			if ( gui is Control ) {
 				Control ctrl = (Control) gui;
-				if ( ctrl.Name != null ) {
+				if ( ctrl.Name == null ) {
 					ctrl.Name = node.Name;
 				}
 			}
