@@ -858,7 +858,7 @@ namespace Halfling.Gui
                     child.OutOfView(dis, clock, scale);
                 }
 
-                if (this.UseStencil && (this.DrawFlags & DrawFlags.Center) != 0)
+                if (this.UseStencil)
                 {
                     dis.State.StencilWritingEnable = prevStencilWrite;
                     dis.State.StencilTestingEnable = true;
@@ -873,9 +873,8 @@ namespace Halfling.Gui
                         base.DrawSprite(dis, this.GetCurSprite(), scale, clientRect);
                     }
 
-                    // The stencil reference and testing flag are only put back inside this branch.
-                    // A stencil box without the Center flag leaves writing turned on with
-                    // reference 1 until the pushed state ends.
+                    // The stencil reference and testing flag are only put back inside this branch,
+                    // which runs for every stencil box whether or not it has the Center flag.
                     dis.State.StencilReference = prevStencilReference;
                     dis.State.StencilTestingEnable = prevStencilTest;
                 }
