@@ -64,6 +64,7 @@ namespace Halfling.Gui {
 					((IArrangeable)oldChild).PositionChanged -= OnArrangeForced;
 					((IArrangeable)oldChild).VisibleChanged -= OnArrangeForced;
 					InvokeChildRemoved (oldChild, col, row);
+					_needArrange = true;
 					_children [col] [row] = null;
 				}
 
@@ -549,7 +550,7 @@ namespace Halfling.Gui {
 					c.OutOfView (dis, clock, scale);
 				}
 
-				if (UseStencil && (DrawFlags & DrawFlags.Center) != 0) {
+				if (UseStencil) {
 					dis.State.StencilWritingEnable = oldStencilWriteEnabled;
 					dis.State.StencilTestingEnable = true;
 
