@@ -38,8 +38,8 @@ namespace Halfling.Input
             _rightWasDown = _rightIsDown;
             _middleWasDown = _middleIsDown;
 
-            // With no touch, Location and velocity keep their last values, so a lifted finger
-            // leaves the pointer where it was and the old velocity stands until the next touch.
+            // With no touch, Location keeps its last value and velocity is zero, so a lifted
+            // finger leaves the pointer where it was without further motion.
             if (_ts.TouchCount > 0)
             {
                 var oldLoc = Location;
@@ -48,6 +48,10 @@ namespace Halfling.Input
                 // gives (3,-2). The first touch measures from the previous Location, which may
                 // jump.
                 _vel = new Point(Location.X - oldLoc.X, Location.Y - oldLoc.Y);
+            }
+            else
+            {
+                _vel = Point.Empty;
             }
 
             // Buttons nest by finger count: two fingers hold left and right, three hold all three.
