@@ -107,11 +107,16 @@ namespace Halfling.Network
 			}
 
 			// Unsubscribes before removal. Entries already queued in _messages for this channel
-			// are left in place.
+			// are dropped once the channel is no longer in the group.
 			channel.MessageReceived -= OnMessageReceived;
 			channel.MessageDequeued -= OnMessageDequeued;
 
-			return _channels.Remove( channel );
+			bool removed = _channels.Remove( channel );
+			if( !_channels.Contains( channel ) )
+			{
+				_messages.RemoveAll( c => c == channel );
+			}
+			return removed;
 		}
 
 		/// <summary>Removes all items from the <see cref="ChannelGroup"/>.</summary>
