@@ -564,6 +564,11 @@ namespace Halfling.Network
 		public void Close()
 		{
 			SendPlayerLeave();
+			_chat.MessageReceived -= OnChatMessageReceived;
+			_playerJoin.MessageReceived -= OnPlayerJoinMessageReceived;
+			_playerLeave.MessageReceived -= OnPlayerLeaveMessageReceived;
+			_playerRename.MessageReceived -= OnPlayerRenameMessageReceived;
+			_refresh.MessageReceived -= OnRefreshMessageReceived;
 			if (_closeChannels)
 			{
 				_chat.Close();
