@@ -87,10 +87,8 @@ namespace Halfling.Network {
 		/// Disposes of resources being used by this instance.
 		/// </summary>
 		public virtual void Dispose() {
-			// Disconnecting first queues a disconnection on every peer. The following SendMessages
-			// then flushes each client's outgoing queue before the loop thread is stopped.
-			DisconnectAllClients();
-			SendMessages();
+			// The loop thread is stopped first. Disconnecting then queues a disconnection on every
+			// peer, and the following SendMessages flushes each client's outgoing queue.
 			if(_lastAsynMessageHandlerThread != null) {
 				_lastAsynMessageHandlerThread.Abort();
 				// Join blocks until the aborted thread has exited, so no pass of the loop can
@@ -98,6 +96,8 @@ namespace Halfling.Network {
 				_lastAsynMessageHandlerThread.Join();
 				_lastAsynMessageHandlerThread = null;
 			}
+			DisconnectAllClients();
+			SendMessages();
 			GC.SuppressFinalize(this);
 		}
 		/// <summary>
@@ -180,9 +180,11 @@ namespace Halfling.Network {
 			// queues the connection and sees it on its next ReceiveMessages.
 			InvokeClientConnected(thisClient);
 			LocalClients.InvokeClientConnected(thisClient);
-			// This writes directly into the other Messenger's queue. The Queue is not
-			// synchronized, so a concurrent ReceiveMessages on the target races with this call.
-			target._pendingConnections.Enqueue(serverClient);
+			// This writes directly into the other Messenger's queue, under the same lock that the
+			// target takes when it dequeues.
+			lock(target._pendingConnections) {
+				target._pendingConnections.Enqueue(serverClient);
+			}
 			return thisClient;
 		}
 		/// <summary>
@@ -242,7 +244,10 @@ namespace Halfling.Network {
 		void HandlePendingConnections() {
 			// Handle any pending connections
 			while(_pendingConnections.Count > 0) {
-				LocalClient newlyConnected = _pendingConnections.Dequeue();
+				LocalClient newlyConnected;
+				lock(_pendingConnections) {
+					newlyConnected = _pendingConnections.Dequeue();
+				}
 				_connectedClients.Add(newlyConnected.UniqueID, newlyConnected);
 				InvokeClientConnected(newlyConnected);
 				LocalClients.InvokeClientConnected(newlyConnected);
