@@ -173,8 +173,8 @@ namespace Halfling.Parsing
         {
             name = name.ToLower();
 
-            // When throwOnError is false this check is skipped, and Dictionary.Add below throws
-            // ArgumentException for a repeated name.
+            // When throwOnError is false this check is skipped, and a repeated name replaces the
+            // earlier argument below.
             if (throwOnError && this.Contains(name))
             {
                 throw new CmdLineArgumentParseException("Argument of name \"" + name + "\" already specified.");
@@ -182,7 +182,7 @@ namespace Halfling.Parsing
 
             CmdLineArgument arg = new CmdLineArgument(name, val);
             // The key is the lower-cased name, so "/Out" and "/out" count as the same argument.
-            this.args.Add(name, arg);
+            this.args[name] = arg;
         }
     }
 }
