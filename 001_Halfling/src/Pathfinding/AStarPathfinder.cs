@@ -56,7 +56,7 @@ namespace Halfling.Pathfinding
 
             // Cached state is reused only when caching is on and the start matches the last call's
             // start. Any other start clears every set so no distances from an old start remain.
-            if (!EnableCaching || !start.Equals(_prevStart))
+            if (!EnableCaching || !start.Equals(_prevStart) || !_distancesFromStart.ContainsKey(start))
             {
                 _closed.Clear();
                 _openQueue.Clear();
@@ -163,7 +163,7 @@ namespace Halfling.Pathfinding
         {
             DidReachMaxIterations = false;
 
-            if (!EnableCaching || !start.Equals(_prevStart))
+            if (!EnableCaching || !start.Equals(_prevStart) || !_distancesFromStart.ContainsKey(start))
             {
                 _closed.Clear();
                 _openQueue.Clear();
