@@ -109,7 +109,6 @@ namespace Halfling.Pathfinding
                 CurrentLength += lenAfterNextMove - lenBeforeNextMove;
 
                 Point coarseLocOfCurCell = _owner.CellToCoarseNode(_gridPath.CurrentNode);
-                Point coarseLocOfPrevCoarseNode = _owner.CellToCoarseNode(_prevCoarseNode.Location);
 
                 // Advance the coarse path while the current cell still lies within a coarse node
                 // that has already been reached.
@@ -117,9 +116,9 @@ namespace Halfling.Pathfinding
                 // A finished leg also forces the coarse path forward, so a new leg is always
                 // started once the current one ends and coarse nodes remain.
                 while (!_coarsePath.IsFinished &&
-                    (coarseLocOfCurCell == coarseLocOfPrevCoarseNode ||
+                    (coarseLocOfCurCell == _owner.CellToCoarseNode(_prevCoarseNode.Location) ||
                      coarseLocOfCurCell == _owner.CellToCoarseNode(_coarsePath.CurrentNode.Location) ||
-                     _gridPath.IsFinished))
+                     (_gridPath.IsFinished && !advancedCoarsePath)))
                 {
                     _prevCoarseNode = _coarsePath.CurrentNode;
                     _coarsePath.GetNextNode();
