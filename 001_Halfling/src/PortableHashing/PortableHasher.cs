@@ -215,9 +215,10 @@ namespace Halfling.PortableHashing
 					FieldHashingInfo fni = fields [index];
 					object value = fni.Field.GetValue (obj);
 
-					// Hashes by the declared field type, so a null value reaches the handler for
-					// that type instead of failing on GetType.
-					hash = hash + 1 ^ h.GetPortableHash (h, value, fni.Field.FieldType, false, false);
+					// Hashes by the runtime type of the value; a null value falls back to the
+					// declared field type so it reaches the handler for that type instead of
+					// failing on GetType.
+					hash = hash + 1 ^ h.GetPortableHash (h, value, value != null ? value.GetType () : fni.Field.FieldType, false, false);
 				}
 
 				PropertyHashingInfo[] properties = hi.HashableProperties;
@@ -227,7 +228,7 @@ namespace Halfling.PortableHashing
 					PropertyHashingInfo pni = properties [index];
 					object value = pni.Property.GetValue (obj, null);
 
-					hash = hash + 1 ^ h.GetPortableHash (h, value, pni.Property.PropertyType, false, false);
+					hash = hash + 1 ^ h.GetPortableHash (h, value, value != null ? value.GetType () : pni.Property.PropertyType, false, false);
 				}
 
 				return hash;
