@@ -222,8 +222,9 @@ namespace Halfling.Random
 			}
 			else
 			{
-				long range = high - low + 1;
-				return (long)(Double() * range) + low;
+				ulong range = (ulong)(high - low) + 1;
+				if (range == 0) return Int64();
+				return (long)(ulong)(Double() * range) + low;
 			}
 		}
 
