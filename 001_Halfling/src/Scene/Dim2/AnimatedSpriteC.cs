@@ -244,8 +244,10 @@ namespace Halfling.Scene.Dim2 {
 			// Elapsed time is divided into whole intervals and wrapped by the frame count. With a
 			// start of 2, an interval of 0.5 and 4 frames, a time of 4.6 gives (int)5.2 = 5, and 5
 			// % 4 = 1. A time before the start gives a negative quotient, and so a negative frame
-			// index. A frame count of zero makes the modulo throw.
-			return (int)((time - _startTime) / _interval) % GetFrameCount();
+			// index, which is wrapped back into range. A frame count of zero makes the modulo throw.
+			int frameCount = GetFrameCount();
+			int frame = (int)((time - _startTime) / _interval) % frameCount;
+			return frame < 0 ? frame + frameCount : frame;
 		}
 
 		/// <summary>
@@ -373,6 +375,7 @@ namespace Halfling.Scene.Dim2 {
 			_quad.V2.Pos = (Vec3)_p2;
 			_quad.V3.Pos = (Vec3)_p3;
 			_quad.V4.Pos = (Vec3)_p4;
+			OnDepthChanged(sender, e);
 			// Moving or resizing the quad changes the bounds returned by GetRenderBounds, so they
 			// are marked for recomputation.
 			SetNeedsReBound();
@@ -394,7 +397,7 @@ namespace Halfling.Scene.Dim2 {
 		/// </summary>
 		private void OnDepthChanged(object sender, System.EventArgs e) {
 			// Only Z is written, which leaves the X and Y from OnPointsChanged in place. If that
-			// handler runs later, it overwrites Z with whatever the cast to Vec3 produces.
+			// handler runs later, it reapplies the depth after rewriting the positions.
 			float depth = (float)Node.Properties.Get<DepthP>(true);
 			_quad.V1.Pos.Z = depth;
 			_quad.V2.Pos.Z = depth;
