@@ -635,7 +635,7 @@ namespace Halfling.Scene.Dim2
 
         public override string ToString()
         {
-            return Value.ToString();
+            return Value != null ? Value.ToString() : "FullTextures";
         }
 
         public static bool operator ==(Sources2P sources2P1, Sources2P sources2P2)
