@@ -66,7 +66,7 @@ namespace Halfling.Scene.Dim2
 
         public override string ToString()
         {
-            return Value.ToString();
+            return Value == null ? "FullTextures" : Value.ToString();
         }
 
         public static implicit operator SourcesP(Geometry.Dim2.Rect[] value)
