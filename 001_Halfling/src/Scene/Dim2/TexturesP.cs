@@ -64,7 +64,7 @@ namespace Halfling.Scene.Dim2
 
         public override string ToString()
         {
-            return Value.ToString();
+            return Value == null ? "null" : Value.ToString();
         }
 
         public static implicit operator TexturesP(Texture[] value)
