@@ -90,6 +90,7 @@ namespace Halfling.Serialization.Custom
       for (int i = 0; i < rank; i++) { rankSizes[i] = -1; }
 
       getArrayRankSizes(node, 0, rank, rankSizes);
+      for (int i = 0; i < rank; i++) { if (rankSizes[i] == -1) rankSizes[i] = 0; }
       int[] rankBuffer = new int[rank];
       for (int i = 0; i < rank; i++) { rankBuffer[i] = 0; }
 
@@ -113,6 +114,7 @@ namespace Halfling.Serialization.Custom
       for (int i = 0; i < rank; i++) { rankSizes[i] = -1; }
 
       getArrayRankSizes(list, 0, rank, rankSizes);
+      for (int i = 0; i < rank; i++) { if (rankSizes[i] == -1) rankSizes[i] = 0; }
       int[] rankBuffer = new int[rank];
       for (int i = 0; i < rank; i++) { rankBuffer[i] = 0; }
 
