@@ -28,7 +28,7 @@ namespace Halfling.Serialization.Custom
     {
       // ToArray is called by reflection since T is only known at run time.
       Array array = (Array)type.InvokeMember("ToArray", BindingFlags.InvokeMethod | BindingFlags.Instance | BindingFlags.Public, null, obj, new object[0]);
-      stream.Write(s, array, type, false, false, progressTracker);
+      stream.Write(s, array, type.GetGenericArguments()[0].MakeArrayType(), false, false, progressTracker);
     }
 
     public bool CanDeserialize(Serializer s, Type type)
