@@ -29,8 +29,8 @@ namespace Halfling.Serialization.Custom
 				type.GetGenericArguments()[0],
 				(int)type.InvokeMember("Count", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.GetProperty, null, obj, new object[] { }));
 			type.InvokeMember("CopyTo", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod | System.Reflection.BindingFlags.Instance, null, obj, new object[] { a, 0 });
-			// The array goes out with the collection's type as its declared type.
-			stream.Write(s, a, type, false, false, progressTracker);
+			// The array goes out with the element array type as its declared type.
+			stream.Write(s, a, a.GetType(), false, false, progressTracker);
 		}
 
 		#endregion
