@@ -30,12 +30,12 @@ namespace Halfling.Serialization.Custom
     public void Serialize(Serializer s, XmlNode node, object obj, Type type, ProgressTracker progressTracker)
     {
       // The leading minus sign of a negative value is plain text in the XML.
-      node.InnerXml = ((sbyte)obj).ToString();
+      node.InnerXml = ((sbyte)obj).ToString(CultureInfo.InvariantCulture);
     }
 
     public void Serialize(Serializer s, INode node, object obj, Type type, ProgressTracker progressTracker)
     {
-      Field.Replace(node, ((sbyte)obj).ToString());
+      Field.Replace(node, ((sbyte)obj).ToString(CultureInfo.InvariantCulture));
     }
 
     public bool CanDeserialize(Serializer s, Type type)
