@@ -24,9 +24,9 @@ namespace Halfling.Timing
             set
             {
                 if (_disposed) throw new ObjectDisposedException(GetType().FullName);
-                // Rebases the start to the current stopwatch reading, so the next Poll measures
-                // from this moment.
-                p_startTime = _stopwatch.Elapsed;
+                // Rebases the start so the next Poll returns the assigned value plus the time
+                // elapsed since this moment.
+                p_startTime = (Time)_stopwatch.Elapsed - value;
                 p_time = value;
             }
         }
