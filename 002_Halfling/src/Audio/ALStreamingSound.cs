@@ -102,7 +102,7 @@ namespace Halfling.Audio
 
         protected override void Dispose(bool disposing)
         {
-            if (!_disposed)
+            if (disposing && !_disposed)
             {
                 foreach (int segment in _initSegments)
                 {
