@@ -129,6 +129,10 @@ namespace Halfling.Audio
 									Al.alSourceStop(_sourceName);
 									ALException.ThrowIfError("alSourceStop(_sourceName)");
 								}
+							} else {
+								Al.alSourcePlay(_sourceName);
+								Al.alSourcePause(_sourceName);
+								ALException.ThrowIfError("alSourcePause(_sourceName)");
 							}
 						}
 					}
@@ -185,9 +189,9 @@ namespace Halfling.Audio
 					if (_sourceName != 0) {
 						Int32 segment;
 
-						// Peek throws on an empty queue, which can happen once a non-looping sound
-						// has played its last segments.
-						segment = _queuedSegments.Peek();
+						// The queue can be empty once a non-looping sound has played its last
+						// segments; the position is then the end of the last segment.
+						segment = _queuedSegments.Count > 0 ? _queuedSegments.Peek() : _sound.GetSegmentCount();
 						if (segment >= 0) {
 							Time basePos;
 							Single secOffset;
@@ -235,6 +239,10 @@ namespace Halfling.Audio
 									Al.alSourceStop(_sourceName);
 									ALException.ThrowIfError("alSourceStop(_sourceName)");
 								}
+							} else {
+								Al.alSourcePlay(_sourceName);
+								Al.alSourcePause(_sourceName);
+								ALException.ThrowIfError("alSourcePause(_sourceName)");
 							}
 						}
 					}
