@@ -1082,7 +1082,7 @@ namespace Halfling.Graphics
 
         /// <summary>
         /// This applies the current values, which are already committed. It follows the same order
-        /// and the same fallback as the constructor.
+        /// as the constructor, but falls back to windowed mode.
         /// </summary>
         private void Reset()
         {
@@ -1097,7 +1097,7 @@ namespace Halfling.Graphics
             }
             catch
             {
-                _windowed = false;
+                _windowed = true;
                 _newWindowed = _windowed;
                 _fullscreenMode = _window.AvailableFullscreenModes.First();
                 _newFullscreenMode = _fullscreenMode;
