@@ -165,8 +165,7 @@ namespace TankyTank.LobbyServer {
                 // Fetching the response is what actually completes the POST. Its contents are not
                 // used, but it is closed: Mono keeps two connections a host open at most, so
                 // responses left open would stall the later posts.
-                WebResponse response = request.GetResponse();
-                response.Close();
+                using (WebResponse response = request.GetResponse()) { }
             } catch (Exception x) {
                 Console.WriteLine("Error making public: " + x.Message);
             }
