@@ -159,6 +159,7 @@ namespace TankyTank.Modes
 			// Only one branch can match, and the flag drops where the tank died.
 			if (tanksWithFlags1.Contains(tank))
 			{
+				tanksWithFlags1.Remove(tank);
 				game.SpawnNewDoodad(CTFFlag1Key,
 					tank.Location,
 					false,
@@ -168,6 +169,7 @@ namespace TankyTank.Modes
 			}
 			else if (tanksWithFlags2.Contains(tank))
 			{
+				tanksWithFlags2.Remove(tank);
 				game.SpawnNewDoodad(CTFFlag2Key,
 					tank.Location,
 					false,
@@ -360,7 +362,7 @@ namespace TankyTank.Modes
 			foreach (ITank tank in tanksWithFlags)
 			{
 				// A carrier standing on several overlapping enemy return points is added to delete
-				// more than once, and each overlap scores again and respawns another flag.
+				// once, and scores and respawns a flag only once.
 				foreach (IDoodad doodad in new List<IDoodad>(game.Doodads.FindIntersectsWith(tank.Location)))
 				{
 					if (game.Rules.Doodads.KeyOf(doodad.Rules) == returnKey)
@@ -370,6 +372,7 @@ namespace TankyTank.Modes
 						// clear that tank's carried flag.
 						game.MessageClientModes(ser.BinarySerialize(tank.UniqueID));
 						onFlagDelivered(tank, originalFlags, flagKey, returnKey);
+						break;
 					}
 				}
 			}
