@@ -142,7 +142,7 @@ namespace TankyTank.Game.Bullets
             this.actualRange = init.ActualRange;
             // The offset lets a bullet rebuilt from init data on another machine keep the age it
             // had on the sender, so sidewinding stays in phase.
-            this.spawnFrame = game.Frame + init.SpawnFrameOffset;
+            this.spawnFrame = game.Frame - init.SpawnFrameOffset;
             this.sidewindingOffset = init.SidewindingOffset;
             this.PowerupFactor = init.PowerupFactor;
         }
