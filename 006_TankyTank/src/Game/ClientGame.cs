@@ -815,9 +815,9 @@ namespace TankyTank.Game
 		{
 			// determine the background
 			bool flash;
-			// The bar flashes only when the clock divided by the interval is an even whole number,
-			// so each flash lasts a single exact time value.
-			if (filled <= rules.FlashThreshold && App.Clock.Time / rules.FlashInterval % 2.0 == 0.0)
+			// The bar flashes during every other whole interval of the clock, so each flash lasts
+			// one interval.
+			if (filled <= rules.FlashThreshold && (long)(App.Clock.Time / rules.FlashInterval) % 2 == 0)
 				flash = true;
 			else
 				flash = false;
