@@ -1185,12 +1185,12 @@ namespace TankyTank.Game.Maps
 
         /// <summary>
         /// Layers are grouped by the depth level given in the rules, keeping their rule order
-        /// within each group. This uses the rule layer count, not the number of layers actually
-        /// built.
+        /// within each group. This uses the number of layers actually built, not the rule layer
+        /// count.
         /// </summary>
         private void createDepthIndices()
         {
-            for (int i = 0; i < app.Rules.Terrain.Layers.Length; ++i)
+            for (int i = 0; i < layers.Length; ++i)
             {
                 DepthLevel dl = app.Rules.Terrain.Layers[i].DepthLevel;
 
