@@ -377,10 +377,13 @@ namespace TankyTank.Game {
 			}
 
 			if (bots != null) {
-				// Names are drawn without replacement; more bots than names would empty the list
-				// and break the draw.
+				// Names are drawn without replacement; once every name has been used the list is
+				// refilled.
 				var availableNames = new List<string>(app.Assets.AILastNames);
 				foreach (var info in bots) {
+					if (availableNames.Count == 0) {
+						availableNames.AddRange(app.Assets.AILastNames);
+					}
 					var botDef = app.Assets.Bots[info.Type];
 					IBot bot = BotLoader.MakeBot(server, botDef, app.Serializer);
 					int nameIndex = app.Rand.Int32(0, availableNames.Count - 1);
