@@ -51,7 +51,7 @@ namespace TankyTank.Game.Tanks
 		/// <summary>
 		/// Used in interpolation.
 		/// </summary>
-		private TerpDouble interpolatedInvisibility;
+		private TerpDouble interpolatedInvisibility = new TerpDouble(255);
 		/// <summary>
 		/// Used in interpolation.
 		/// </summary>
