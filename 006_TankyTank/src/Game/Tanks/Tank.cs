@@ -228,11 +228,11 @@ namespace TankyTank.Game.Tanks
                         {
                             Vector center   = ownerLoc + turret.TurretOffset.Rotate( ownerChassisRot );
                             Direction dir        = center.DirectionTo( AimLoc );
-                            // The aim direction is measured from the owner turret position but
-                            // compared against the local chassis rotation. Shots outside half the
+                            // The aim direction is measured from the owner turret position and
+                            // compared against the owner chassis rotation. Shots outside half the
                             // arc on either side of the turret direction are skipped without using
                             // ammo or recording a fire frame.
-                            inArc           = dir.AngularDistanceTo( turret.Direction + localChassisRot ) <= turret.Arc / 2.0;
+                            inArc           = dir.AngularDistanceTo( turret.Direction + ownerChassisRot ) <= turret.Arc / 2.0;
                         }
                         else
                         {
@@ -1056,7 +1056,7 @@ namespace TankyTank.Game.Tanks
                     Vector? hitPoint   = segment.FindIntersection( polyEdge );
                     if(hitPoint != null )
                     {
-                        double possibleDist = startLoc.DistanceTo( hitPoint );
+                        double possibleDist = startLoc.DistanceTo( hitPoint.Value );
                         if( possibleDist < bestTravelDist )
                         {
                             hitTileEdge    = polyEdge;
