@@ -127,6 +127,8 @@ namespace TankyTank.MapEdit
 		private int									doodadSpriteIndex;
 		private double								doodadScale;
 		private Rect								roofRect;
+		private bool								crosshairVisible;
+		private Rect								crosshairRect;
 
 		public MapEditor(App app, INode node)
 			: base(app.Serializer, node, app.Display, app.GuiRenderer)
@@ -792,9 +794,9 @@ namespace TankyTank.MapEdit
 					unsaved.Visible			= true;
 				}
 			}
-			else
+			else if(!app.Mouse.ButtonIsDown(MouseButton.Left))
 			{
-				// Leaving the roofs tab, the map or the button drops any rectangle in progress.
+				// Leaving the roofs tab or the map drops any rectangle in progress once the button is up.
 				roofRect					= Rect.Zero;
 			}
 		}
@@ -828,6 +830,13 @@ namespace TankyTank.MapEdit
 				addSelectedDoodadSprites();
 
 				spriteRenderer.RenderAndClear();
+
+				if(crosshairVisible)
+				{
+					app.Display.State.SetTo(crosshair);
+					Quad quad						= new Quad(crosshairRect, System.Drawing.Color.White, crosshair.Source, crosshair.Source2);
+					app.Display.Draw(ref quad);
+				}
 				
 				drawBrushRect();
 
@@ -909,6 +918,7 @@ namespace TankyTank.MapEdit
 
 		private void addRoofRectSprites()
 		{
+			crosshairVisible				= false;
 			Vector snappedMapCursorLoc;
 			if(snapToGrid.Selected)
 			{
@@ -931,9 +941,9 @@ namespace TankyTank.MapEdit
 				destRect.Size				= crosshair.Size;
 				destRect.Center				= snappedMapCursorLoc;
 
-				app.Display.State.SetTo(crosshair);
-				Quad quad					= new Quad(destRect, System.Drawing.Color.White, crosshair.Source, crosshair.Source2);
-				app.Display.Draw(ref quad);
+				// The crosshair is drawn in Draw after the collected sprites are rendered.
+				crosshairRect				= destRect;
+				crosshairVisible			= true;
 
 				if(app.Mouse.ButtonIsDown(MouseButton.Left))
 				{
@@ -1217,6 +1227,8 @@ namespace TankyTank.MapEdit
 				}
 			}
 			
+			if(map != null)
+				map.Dispose();
 			// Each layer is filled with the variants of its first tile type at situation 0.
 			map								= Map.Create(app, size.Width, size.Height, layers, new MapDoodad[0], new MapRoof[0]);
 			setInitOffset();
