@@ -30,12 +30,12 @@ namespace Halfling.Serialization.Custom
     public void Serialize(Serializer s, XmlNode node, object obj, Type type, ProgressTracker progressTracker)
     {
       // Written as decimal text.
-      node.InnerXml = ((short)obj).ToString();
+      node.InnerXml = ((short)obj).ToString(CultureInfo.InvariantCulture);
     }
 
     public void Serialize(Serializer s, INode node, object obj, Type type, ProgressTracker progressTracker)
     {
-      Field.Replace(node, ((short)obj).ToString());
+      Field.Replace(node, ((short)obj).ToString(CultureInfo.InvariantCulture));
     }
 
     public bool CanDeserialize(Serializer s, Type type)

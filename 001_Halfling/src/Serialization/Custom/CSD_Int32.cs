@@ -30,12 +30,12 @@ namespace Halfling.Serialization.Custom
     public void Serialize(Serializer s, XmlNode node, object obj, Type type, ProgressTracker progressTracker)
     {
       // Written as decimal text.
-      node.InnerXml = ((int)obj).ToString();
+      node.InnerXml = ((int)obj).ToString(CultureInfo.InvariantCulture);
     }
 
     public void Serialize(Serializer s, INode node, object obj, Type type, ProgressTracker progressTracker)
     {
-      Field.Replace(node, ((int)obj).ToString());
+      Field.Replace(node, ((int)obj).ToString(CultureInfo.InvariantCulture));
     }
 
     public bool CanDeserialize(Serializer s, Type type)
