@@ -187,6 +187,14 @@ namespace Tests.Engine
                 Assert.Equal(DisconnectionCause.ReceivedData, remote.Cause);
                 Assert.Equal(data, remote.Data);
                 Assert.Equal(0, b.ClientCount);
+
+                // Disposing a messenger tells its peers that it has left.
+                Connect(a, b, out bOnA, out aOnB);
+                DisconnectionCause? left = null;
+                bOnA.Disconnected += (s, e) => left = e.Cause;
+                b.Dispose();
+                Pump(() => left != null, a);
+                Assert.Equal(DisconnectionCause.DeliberateRemote, left);
             }
         }
 
