@@ -1,5 +1,7 @@
 using System.Drawing;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using Halfling;
 using Halfling.Serialization;
 using Halfling.TreeData;
@@ -121,6 +123,22 @@ namespace Tests.Engine
             outer.Nested.Label = null;
             s.TreeSerialize(tree, "Data/Outer", outer);
             Assert.Null(s.TreeDeserialize<Outer>(tree, "Data/Outer").Nested.Label);
+
+            // A negative number reads back whatever minus sign the user's culture has.
+            var culture = Thread.CurrentThread.CurrentCulture;
+            var custom = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            custom.NumberFormat.NegativeSign = "~";
+            Thread.CurrentThread.CurrentCulture = custom;
+            try
+            {
+                outer.Nested.Count = -12;
+                s.TreeSerialize(tree, "Data/Outer", outer);
+                Assert.Equal(-12, s.TreeDeserialize<Outer>(tree, "Data/Outer").Nested.Count);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
