@@ -696,17 +696,17 @@ namespace Halfling.Graphics
             byte* va = (byte*)&t;
             // Buffer 0 is bound so that the pointers below are read as client memory addresses,
             // not as offsets into whatever buffer was bound last.
-            Gl.glBindBuffer(34962, 0);
+            Gl.glBindBuffer(Gl.GL_ARRAY_BUFFER, 0);
             // The attribute offsets follow the GLVert field order: position, normal, color, first
             // texture coordinate and second texture coordinate. If a field is reordered or
             // resized, these offsets must change with it.
-            Gl.glVertexPointer(3, 5126, sizeof(GLVert), (IntPtr)va);
-            Gl.glNormalPointer(5126, sizeof(GLVert), (IntPtr)(va + sizeof(Vec3)));
-            Gl.glColorPointer(4, 5121, sizeof(GLVert), (IntPtr)(va + 2 * sizeof(Vec3)));
-            Gl.glClientActiveTexture(33984);
-            Gl.glTexCoordPointer(2, 5126, sizeof(GLVert), (IntPtr)(va + 2 * sizeof(Vec3) + sizeof(GLColor)));
-            Gl.glClientActiveTexture(33985);
-            Gl.glTexCoordPointer(2, 5126, sizeof(GLVert), (IntPtr)(va + 2 * sizeof(Vec3) + sizeof(GLColor) + sizeof(Vec2)));
+            Gl.glVertexPointer(3, Gl.GL_FLOAT, sizeof(GLVert), (IntPtr)va);
+            Gl.glNormalPointer(Gl.GL_FLOAT, sizeof(GLVert), (IntPtr)(va + sizeof(Vec3)));
+            Gl.glColorPointer(4, Gl.GL_UNSIGNED_BYTE, sizeof(GLVert), (IntPtr)(va + 2 * sizeof(Vec3)));
+            Gl.glClientActiveTexture(Gl.GL_TEXTURE0);
+            Gl.glTexCoordPointer(2, Gl.GL_FLOAT, sizeof(GLVert), (IntPtr)(va + 2 * sizeof(Vec3) + sizeof(GLColor)));
+            Gl.glClientActiveTexture(Gl.GL_TEXTURE1);
+            Gl.glTexCoordPointer(2, Gl.GL_FLOAT, sizeof(GLVert), (IntPtr)(va + 2 * sizeof(Vec3) + sizeof(GLColor) + sizeof(Vec2)));
             Gl.glDrawArrays(Gl.GL_TRIANGLES, 0, 3);
             _triangleCount++;
         }
@@ -715,14 +715,14 @@ namespace Halfling.Graphics
         {
             GLQuad q = (GLQuad)quad;
             byte* va = (byte*)&q;
-            Gl.glBindBuffer(34962, 0);
-            Gl.glVertexPointer(3, 5126, sizeof(GLVert), (IntPtr)va);
-            Gl.glNormalPointer(5126, sizeof(GLVert), (IntPtr)(va + sizeof(Vec3)));
-            Gl.glColorPointer(4, 5121, sizeof(GLVert), (IntPtr)(va + 2 * sizeof(Vec3)));
-            Gl.glClientActiveTexture(33984);
-            Gl.glTexCoordPointer(2, 5126, sizeof(GLVert), (IntPtr)(va + 2 * sizeof(Vec3) + sizeof(GLColor)));
-            Gl.glClientActiveTexture(33985);
-            Gl.glTexCoordPointer(2, 5126, sizeof(GLVert), (IntPtr)(va + 2 * sizeof(Vec3) + sizeof(GLColor) + sizeof(Vec2)));
+            Gl.glBindBuffer(Gl.GL_ARRAY_BUFFER, 0);
+            Gl.glVertexPointer(3, Gl.GL_FLOAT, sizeof(GLVert), (IntPtr)va);
+            Gl.glNormalPointer(Gl.GL_FLOAT, sizeof(GLVert), (IntPtr)(va + sizeof(Vec3)));
+            Gl.glColorPointer(4, Gl.GL_UNSIGNED_BYTE, sizeof(GLVert), (IntPtr)(va + 2 * sizeof(Vec3)));
+            Gl.glClientActiveTexture(Gl.GL_TEXTURE0);
+            Gl.glTexCoordPointer(2, Gl.GL_FLOAT, sizeof(GLVert), (IntPtr)(va + 2 * sizeof(Vec3) + sizeof(GLColor)));
+            Gl.glClientActiveTexture(Gl.GL_TEXTURE1);
+            Gl.glTexCoordPointer(2, Gl.GL_FLOAT, sizeof(GLVert), (IntPtr)(va + 2 * sizeof(Vec3) + sizeof(GLColor) + sizeof(Vec2)));
             Gl.glDrawArrays(Gl.GL_QUADS, 0, 4);
             // A quad counts as two triangles.
             _triangleCount += 2;
@@ -1032,8 +1032,8 @@ namespace Halfling.Graphics
         /// </summary>
         private static void GlVert(ref Vert vert)
         {
-            Gl.glMultiTexCoord2f(33984, vert.Tex.X, vert.Tex.Y);
-            Gl.glMultiTexCoord2f(33985, vert.Tex2.X, vert.Tex2.Y);
+            Gl.glMultiTexCoord2f(Gl.GL_TEXTURE0, vert.Tex.X, vert.Tex.Y);
+            Gl.glMultiTexCoord2f(Gl.GL_TEXTURE1, vert.Tex2.X, vert.Tex2.Y);
             Gl.glColor4ub(vert.Col.R, vert.Col.G, vert.Col.B, vert.Col.A);
             Gl.glNormal3f(vert.Norm.X, vert.Norm.Y, vert.Norm.Z);
             Gl.glVertex3f(vert.Pos.X, vert.Pos.Y, vert.Pos.Z);
@@ -1121,37 +1121,37 @@ namespace Halfling.Graphics
         /// </summary>
         private void InitSettings()
         {
-            Gl.glShadeModel(7425);
-            Gl.glPixelStorei(3317, 1);
-            Gl.glFrontFace(2304);
-            Gl.glEnable(2884);
-            Gl.glCullFace(1029);
-            Gl.glEnable(2929);
-            Gl.glEnable(3008);
-            Gl.glEnable(2960);
-            Gl.glAlphaFunc(516, 0f);
-            Gl.glEnable(3042);
+            Gl.glShadeModel(Gl.GL_SMOOTH);
+            Gl.glPixelStorei(Gl.GL_UNPACK_ALIGNMENT, 1);
+            Gl.glFrontFace(Gl.GL_CW);
+            Gl.glEnable(Gl.GL_CULL_FACE);
+            Gl.glCullFace(Gl.GL_BACK);
+            Gl.glEnable(Gl.GL_DEPTH_TEST);
+            Gl.glEnable(Gl.GL_ALPHA_TEST);
+            Gl.glEnable(Gl.GL_STENCIL_TEST);
+            Gl.glAlphaFunc(Gl.GL_GREATER, 0f);
+            Gl.glEnable(Gl.GL_BLEND);
             // Three texture units are enabled. Units 0 and 1 hold the two textures, and unit 2
             // applies the color function to their combined result.
-            Gl.glActiveTexture(33984);
-            Gl.glTexEnvf(8960, 8704, 34160f);
-            Gl.glEnable(3553);
-            Gl.glActiveTexture(33985);
-            Gl.glTexEnvf(8960, 8704, 34160f);
-            Gl.glEnable(3553);
-            Gl.glActiveTexture(33986);
-            Gl.glTexEnvf(8960, 8704, 34160f);
-            Gl.glEnable(3553);
+            Gl.glActiveTexture(Gl.GL_TEXTURE0);
+            Gl.glTexEnvf(Gl.GL_TEXTURE_ENV, Gl.GL_TEXTURE_ENV_MODE, Gl.GL_COMBINE);
+            Gl.glEnable(Gl.GL_TEXTURE_2D);
+            Gl.glActiveTexture(Gl.GL_TEXTURE1);
+            Gl.glTexEnvf(Gl.GL_TEXTURE_ENV, Gl.GL_TEXTURE_ENV_MODE, Gl.GL_COMBINE);
+            Gl.glEnable(Gl.GL_TEXTURE_2D);
+            Gl.glActiveTexture(Gl.GL_TEXTURE2);
+            Gl.glTexEnvf(Gl.GL_TEXTURE_ENV, Gl.GL_TEXTURE_ENV_MODE, Gl.GL_COMBINE);
+            Gl.glEnable(Gl.GL_TEXTURE_2D);
             ((IGLTexture)_whiteTex).Bind();
-            Gl.glEnableClientState(32884);
-            Gl.glEnableClientState(32886);
-            Gl.glEnableClientState(32885);
+            Gl.glEnableClientState(Gl.GL_VERTEX_ARRAY);
+            Gl.glEnableClientState(Gl.GL_COLOR_ARRAY);
+            Gl.glEnableClientState(Gl.GL_NORMAL_ARRAY);
             // Texture coordinate arrays are enabled only for the first two units. Unit 2 combines
             // previous results and the primary color, so it needs no coordinates of its own.
-            Gl.glClientActiveTexture(33984);
-            Gl.glEnableClientState(32888);
-            Gl.glClientActiveTexture(33985);
-            Gl.glEnableClientState(32888);
+            Gl.glClientActiveTexture(Gl.GL_TEXTURE0);
+            Gl.glEnableClientState(Gl.GL_TEXTURE_COORD_ARRAY);
+            Gl.glClientActiveTexture(Gl.GL_TEXTURE1);
+            Gl.glEnableClientState(Gl.GL_TEXTURE_COORD_ARRAY);
             Gl.glViewport(0, 0, ScreenSize.Width, ScreenSize.Height);
 
             _defaultOrthogonalProjection = Matrix.ProjectionOrthogonal(ScreenSize.Width, ScreenSize.Height, 1f);
@@ -1631,14 +1631,14 @@ namespace Halfling.Graphics
                 // IntRect.Zero is used, so nothing is drawn instead of passing an off-screen
                 // rectangle.
                 IntRect realClip = screenRect.FindIntersection(clipper.Value) ?? IntRect.Zero;
-                Gl.glEnable(3089);
+                Gl.glEnable(Gl.GL_SCISSOR_TEST);
                 // Scissor coordinates start at the bottom-left corner, while the clip rectangle
                 // starts at the top-left. For example, with a 600-high screen and a clip from y
                 // 100 to y 300 (Bottom 300), the scissor y is 600 - 300 = 300.
                 Gl.glScissor(realClip.X, ScreenSize.Height - realClip.Bottom, realClip.Width, realClip.Height);
             }
             else
-                Gl.glDisable(3089);
+                Gl.glDisable(Gl.GL_SCISSOR_TEST);
         }
 
         private void SetRenderTarget(RenderTarget renderTarget)
