@@ -181,15 +181,11 @@ namespace Halfling.Scene.Dim2
             _p2 = mat.Transform(new Vector(hw, -hh));
             _p3 = mat.Transform(new Vector(-hw, hh));
             _p4 = mat.Transform(new Vector(hw, hh));
-            var z = _quad.V1.Pos.Z;
             _quad.V1.Pos = _p1;
             _quad.V2.Pos = _p2;
             _quad.V3.Pos = _p3;
             _quad.V4.Pos = _p4;
-            _quad.V1.Pos.Z = z;
-            _quad.V2.Pos.Z = z;
-            _quad.V3.Pos.Z = z;
-            _quad.V4.Pos.Z = z;
+            OnDepthChanged(sender, e);
             // Moving or resizing changes the bounds, so the cached render bounds are flagged for
             // recomputation.
             SetNeedsReBound();
