@@ -202,6 +202,17 @@ Menu {
             Assert.Equal("b", drop.Text);
             Assert.False(dropList.Visible);
 
+            // Near the bottom it opens above, resized to end at the button's top edge; near the
+            // right edge, with side placement, it opens to the left.
+            drop.MinTargetSize = new Size(100, 100);
+            drop.Position = new IntRect(400, 560, 150, 30);
+            d.Frame(0, 0, false);
+            Assert.Equal(drop.AbsolutePosition.Top, dropList.Position.Bottom);
+            drop.TargetPositionMode = DropTargetPositionMode.AutoPositionLeftRight;
+            drop.Position = new IntRect(700, 0, 90, 30);
+            d.Frame(0, 0, false);
+            Assert.Equal(drop.AbsolutePosition.Left, dropList.Position.Right);
+
             _dis.BeginFrame();
             menu.Draw(_dis, d.Clock);
             _dis.EndFrame();

@@ -709,13 +709,11 @@ namespace Halfling.Gui
                     {
                         // Grab the position
                         IntRect pos = Target.Position;
-                        // The location is set before the size, so Y uses the target's previous
-                        // height rather than the newly computed one.
-                        pos.Location = new Point(absCoords.Left,
-                            absCoords.Top - pos.Height);
                         pos.Size = new Size(
                             Math.Max(absCoords.Width, MinTargetSize.Width),
                             Math.Max(absCoords.Top, MinTargetSize.Height));
+                        pos.Location = new Point(absCoords.Left,
+                            absCoords.Top - pos.Height);
                         Target.Position = pos;
                     }
                     // Set the size of the control, if it can
@@ -746,13 +744,11 @@ namespace Halfling.Gui
                     {
                         // Grab the position
                         IntRect pos = Target.Position;
-                        // As in the top/bottom case, X uses the width from before the resize
-                        // below.
-                        pos.Location = new Point(absCoords.Left - pos.Width,
-                            absCoords.Top);
                         pos.Size = new Size(
                             Math.Max(absCoords.Left, MinTargetSize.Width),
                             Math.Max(absCoords.Height, MinTargetSize.Height));
+                        pos.Location = new Point(absCoords.Left - pos.Width,
+                            absCoords.Top);
                         Target.Position = pos;
                     }
                     // Set the size of the control, if it can
