@@ -152,7 +152,6 @@ namespace Tests.Engine
         {
             var list = new List<string>();
             var undo = new Halfling.Vcr.Vcr(2);
-            undo.LinkedVcr.MaxActions = 2;
             Halfling.Vcr.VcrAction remove = null, add = null;
             remove = vcr => { list.RemoveAt(list.Count - 1); vcr.LinkedVcr.AddActionLast(add); };
             add = vcr => { list.Add("x"); vcr.LinkedVcr.AddActionLast(remove); };

@@ -27,9 +27,8 @@ namespace Halfling.Vcr
 			unsuppressor = new Unsuppressor(this);
 			if (createLinked)
 			{
-				// The paired recorder starts with zero capacity, so nothing added to it is kept
-				// until its MaxActions is raised.
-				LinkedVcr = new Vcr(0,false);
+				// The paired recorder gets the same capacity.
+				LinkedVcr = new Vcr(maxActions,false);
 				// Link back so each recorder can reach the other from inside an action.
 				LinkedVcr.LinkedVcr = this;
 			}
