@@ -175,6 +175,16 @@ namespace Tests.Engine
         }
 
         [Fact]
+        public void BoolGridIsWithinNeedsEveryMatchingCell()
+        {
+            // Set cells at both ends, so each half of the root holds one.
+            var grid = new BoolGrid(new bool[,] { { true }, { false }, { false }, { true } }, Vector.Zero, new Vector(1, 1));
+            Assert.False(grid.IsWithin(new Rect(0, 0, 1, 1), true));
+            Assert.True(grid.IsWithin(new Rect(0, 0, 4, 1), true));
+            Assert.True(grid.IsWithin(new Rect(1, 0, 2, 1), false));
+        }
+
+        [Fact]
         public void DirectionWrapsAndTurnsTheShortWay()
         {
             Assert.Equal(3 * Math.PI / 2, new Direction(-Math.PI / 2).Radians, 12);

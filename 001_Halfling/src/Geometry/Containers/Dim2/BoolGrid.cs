@@ -412,30 +412,10 @@ namespace Halfling.Geometry.Containers.Dim2
                 if (_value != null)
                     return _tester.SearchContainsPos(search, Rect);
 
-                if (_isVertical)
-                {
-                    if (!_tester.SearchIsBelow(search, _leftOrTopNode.Rect.Bottom)
-                        && _leftOrTopNode.IsWithin(search, cells))
-                        return true;
-
-                    if (!_tester.SearchIsAbove(search, _rightOrBottomNode.Rect.Top)
-                        && _rightOrBottomNode.IsWithin(search, cells))
-                        return true;
-
-                    return false;
-                }
-                else
-                {
-                    if (!_tester.SearchIsRightOf(search, _leftOrTopNode.Rect.Right)
-                        && _leftOrTopNode.IsWithin(search, cells))
-                        return true;
-
-                    if (!_tester.SearchIsLeftOf(search, _rightOrBottomNode.Rect.Left)
-                        && _rightOrBottomNode.IsWithin(search, cells))
-                        return true;
-
-                    return false;
-                }
+                // Every matching cell must lie in the shape, so both children must pass, whichever
+                // way the node is split.
+                return _leftOrTopNode.IsWithin(search, cells)
+                    && _rightOrBottomNode.IsWithin(search, cells);
             }
 
             public IEnumerable<Point> FindIntersectsWith(IShape search, bool cells)
