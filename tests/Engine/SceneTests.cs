@@ -94,6 +94,21 @@ namespace Tests.Engine
         }
 
         [Fact]
+        public void InheritedPropertyCacheFollowsChanges()
+        {
+            var parent = new Node("parent");
+            var child = new Node("child");
+            // A lookup while detached caches the default; joining a parent drops it.
+            Assert.Equal(uint.MaxValue, child.Properties.Get<CollisionMaskP>(true).Value);
+            parent.Children.Add(child);
+            parent.Properties.Set(new CollisionMaskP(4));
+            Assert.Equal(4u, child.Properties.Get<CollisionMaskP>(true).Value);
+            // Replacing the cached own value at the same priority reaches the cache too.
+            parent.Properties.Set(new CollisionMaskP(8));
+            Assert.Equal(8u, child.Properties.Get<CollisionMaskP>(true).Value);
+        }
+
+        [Fact]
         public void SceneRootDrawsVisibleSpritesAndReportsCollisions()
         {
             var dis = new RecordingDisplay { ScreenSize = new Size(200, 100) };

@@ -721,10 +721,10 @@ namespace Halfling.Scene.Dim2
                 int cachedPriority = _cachedInheritedProperties[propertyType].Priority;
                 bool localIsCached =
                     _properties.ContainsKey(propertyType) &&
-                    _properties[propertyType].Priority == cachedPriority;
+                    _properties[propertyType] == _cachedInheritedProperties[propertyType];
 
                 // Only clears the cache if the change could affect the cached winner. When this
-                // node's own value is the cached one, an equal priority elsewhere cannot displace
+                // node's own current value is the cached one, an equal priority elsewhere cannot displace
                 // it, because ties keep the value already chosen, so a strictly greater priority
                 // is needed. Otherwise an equal priority is enough. For example, with a cached
                 // priority of 2 held locally, a change at priority 2 is ignored, while a change at
@@ -1422,12 +1422,12 @@ namespace Halfling.Scene.Dim2
                 _node.InvokeChildAdded(child);
 
                 // Cause property cache outdated callbacks to trigger
-                foreach (var p in _node._cachedInheritedProperties)
+                foreach (Type propertyType in child._cachedInheritedProperties.Keys.ToList())
                 {
-                    // Replays every inherited property this parent has cached onto the new child,
-                    // so the child drops any inherited value it cached while it sat elsewhere and
-                    // its handlers are told the value may have changed.
-                    child.DoCachedPropertyOutdated(p.Key, p.Value.Priority);
+                    // The new parent's chain may hold any value at any priority, so the child
+                    // drops every inherited value it cached while it sat elsewhere and its
+                    // handlers are told the value may have changed.
+                    child.DoCachedPropertyOutdated(propertyType, Int32.MaxValue);
                 }
             }
 
