@@ -247,6 +247,11 @@ namespace Tests.Engine
                 server.Multicaster.CloseChannel(9);
                 Assert.False(channel.IsOpen);
                 Assert.False(server.LocalClients[local.UniqueID].IsChannelOpen(9));
+
+                // A peer whose connection this side has not yet received refuses a second one.
+                var late = new Messenger();
+                late.ConnectTo(local);
+                Assert.Throws<InvalidOperationException>(() => local.ConnectTo(late));
                 local.Dispose();
             }
         }

@@ -168,7 +168,9 @@ namespace Halfling.Network {
 			if(target == null)
 				throw new ArgumentNullException("target");
 
-			if(IsClientConnected(target.UniqueID))
+			// The target may still hold this Messenger from a connection it has not yet seen end,
+			// or from its own ConnectTo that this side has not yet received.
+			if(IsClientConnected(target.UniqueID) || target.IsClientConnected(UniqueID))
 				throw new InvalidOperationException("LocalClient '" + target.UniqueID + "' is already connected.");
 
 			// Each side holds its own LocalClient, keyed by the other side's ID. The target's
