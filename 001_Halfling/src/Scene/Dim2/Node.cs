@@ -724,9 +724,9 @@ namespace Halfling.Scene.Dim2
                     _properties[propertyType] == _cachedInheritedProperties[propertyType];
 
                 // Only clears the cache if the change could affect the cached winner. When this
-                // node's own current value is the cached one, an equal priority elsewhere cannot displace
-                // it, because ties keep the value already chosen, so a strictly greater priority
-                // is needed. Otherwise an equal priority is enough. For example, with a cached
+                // node's own current value is the cached one, an equal priority elsewhere cannot
+                // displace it, because ties keep the value already chosen, so a strictly greater
+                // priority is needed. Otherwise an equal priority is enough. For example, with a cached
                 // priority of 2 held locally, a change at priority 2 is ignored, while a change at
                 // 3 clears the cache.
                 if ((localIsCached && priority > cachedPriority) ||
